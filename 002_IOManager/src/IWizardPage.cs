@@ -1,0 +1,10 @@
+namespace IOManager
+{
+    public interface IWizardPage
+    {
+        /// <summary>
+        /// Returns whether the wizard may move on from this page.
+        /// </summary>
+        bool Proceed();
+    }
+}
