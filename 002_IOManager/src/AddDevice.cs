@@ -22,7 +22,7 @@ namespace IOManager
     {
         DeviceViewModel viewModel;
         DeviceModel model;
-        ModulesViewModel mviewmodel;
+        ModulesViewModel mviewmodel = new ModulesViewModel();
         DeviceModel _deviceModel;
 
         /// <summary>

@@ -1,4 +1,3 @@
-using MethodDecorator;
 using System;
 using System.Runtime.InteropServices;
 
@@ -267,7 +266,7 @@ namespace IOManager
             Console.WriteLine($"ExtractHexData result: {status}, fileLen={fileLen}");
             // On failure dataPtr is not freed here, so the buffer is only released on the success
             // path.
-            if (status != CNXNAPI_STATUS.mlJalnodorSuccess || fileLen == 0)
+            if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS || fileLen == 0)
                 return Array.Empty<byte>();
 
             byte[] managedArray = new byte[fileLen];

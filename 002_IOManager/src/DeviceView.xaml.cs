@@ -1,6 +1,3 @@
-using LaneControl;
-using LaneControl.ViewModel;
-using MainApp;
 using ML;
 using MLFrameWork;
 using System;
@@ -124,12 +121,12 @@ namespace IOManager
                         var cNXNAPI_CONNECTIONTYPE = CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION;
                         CommunicationWrapper registerWrapper = new CommunicationWrapper(ModuleDictionary.SupportedDevices[boardId].commType, cNXNAPI_CONNECTIONTYPE);
 
-                        if (registerWrapper.OpenConnection(connectionParam) == CNXNAPI_STATUS.CNXNAPI_OK)
+                        if (registerWrapper.OpenConnection(connectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
                             if (deviceModel.EthernetSettingsEdit.EnableDHCPMode != deviceModel.EthernetSettings.EnableDHCPMode)
                             {
                                 var dhcpStatus = registerWrapper.SetDHCPMode(deviceModel.EthernetSettingsEdit.EnableDHCPMode);
-                                if (dhcpStatus == CNXNAPI_STATUS.CNXNAPI_OK)
+                                if (dhcpStatus == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                                 {
                                     Console.WriteLine($"DHCP mode changed successfully on port {networkInfo.PortNumber}");
                                 }
@@ -187,7 +184,7 @@ namespace IOManager
 
                                 var status = registerWrapper.SetEthernetInfo(ethInfo);
 
-                                if (status == CNXNAPI_STATUS.CNXNAPI_OK)
+                                if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                                 {
                                     Console.WriteLine($"Successfully updated IP on port {networkInfo.PortNumber} to {ipAddress}");
                                 }
@@ -331,7 +328,7 @@ namespace IOManager
                 }
 
 
-                if (status == CNXNAPI_STATUS.CNXNAPI_OK)
+                if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
 
                     // IP fields are sent only when the edit panel was shown, which EditBtn_Click
@@ -353,7 +350,7 @@ namespace IOManager
                         {
                              // A failed Ethernet write carries its status forward, and the DHCP
                              // write is skipped.
-                             status = status == CNXNAPI_STATUS.CNXNAPI_OK ? device.api.SetDHCPMode(device.EthernetSettingsEdit.EnableDHCPMode) : status;
+                             status = status == CNXNAPI_STATUS.CNXNAPI_SUCCESS ? device.api.SetDHCPMode(device.EthernetSettingsEdit.EnableDHCPMode) : status;
                         }
                         else
                         {
@@ -366,7 +363,7 @@ namespace IOManager
                         {
                             if (device.EthernetSettingsEdit.EnableDHCPMode != device.EthernetSettings.EnableDHCPMode)
                             {
-                                status = status == CNXNAPI_STATUS.CNXNAPI_OK ? device.api.SetDHCPMode(device.EthernetSettingsEdit.EnableDHCPMode) : status;
+                                status = status == CNXNAPI_STATUS.CNXNAPI_SUCCESS ? device.api.SetDHCPMode(device.EthernetSettingsEdit.EnableDHCPMode) : status;
                                 ChangeDHCPForAllLinkedDevices(device.EthernetSettingsEdit.EnableDHCPMode);
                             }
                             else
@@ -395,7 +392,7 @@ namespace IOManager
                     MLFrameWork.Logger.Exception("Failed to open connection.");
                 }
 
-                if (status == CNXNAPI_STATUS.CNXNAPI_OK)
+                if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
 
                     // After a DHCP change on an Ethernet device, the user is asked to power cycle,
@@ -457,10 +454,10 @@ namespace IOManager
 
                 ushort data = 0;
 
-                if (device.api.OpenConnection(device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_OK)
+                if (device.api.OpenConnection(device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     var status = device.api.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_READ, registerInfo, ref data);
-                    if (status == CNXNAPI_STATUS.CNXNAPI_OK)
+                    if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     {
                         device.AccessRegisterConfig.RegDataBinding = "0x" + data.ToString("X");
                     }
@@ -495,7 +492,7 @@ namespace IOManager
 
                 ushort data = device.AccessRegisterConfig.RegData;
 
-                if (device.api.OpenConnection(device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_OK)
+                if (device.api.OpenConnection(device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     device.api.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_WRITE, registerInfo, ref data);
                     device.api.CloseConnection();
@@ -572,7 +569,7 @@ namespace IOManager
 
                 if (Regex.IsMatch(sendBufferText, validPattern))
                 {
-                    if (device.api.OpenConnection(device.ConnectionParam) != CNXNAPI_STATUS.CNXNAPI_OK)
+                    if (device.api.OpenConnection(device.ConnectionParam) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     {
                         device.SendReceiveConfig.ReplyStatus = "Connection Failure!";
                         return;
@@ -580,14 +577,14 @@ namespace IOManager
 
                     byte[] buffer = device.SendReceiveConfig.SendBuffer.Split(',').Select(s => byte.Parse(s)).ToArray();
 
-                    if (device.api.Send(buffer, buffer.Length, 5) == CNXNAPI_STATUS.CNXNAPI_OK)
+                    if (device.api.Send(buffer, buffer.Length, 5) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     {
                         // Replies longer than 8192 bytes cannot be received in one call.
                         byte[] readBuffer = new byte[8192];
 
                         int actualRead = 0;
 
-                        if (device.api.Receive(readBuffer, readBuffer.Length, 5, ref actualRead) == CNXNAPI_STATUS.CNXNAPI_OK)
+                        if (device.api.Receive(readBuffer, readBuffer.Length, 5, ref actualRead) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
                             device.SendReceiveConfig.ReceiveBuffer = string.Join(",", readBuffer.Take(actualRead));
                             device.SendReceiveConfig.ReplyStatus = "Received " + actualRead.ToString() + " bytes";
@@ -689,7 +686,7 @@ namespace IOManager
         {
             var status = registerWrapper.OpenConnection(ipAddress);
 
-            if (status != CNXNAPI_STATUS.CNXNAPI_OK)
+            if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception($"Failed to open connection to {ipAddress}. Status: {status}");
             }
@@ -709,7 +706,7 @@ namespace IOManager
 
                 CNXNAPI_STATUS statusRead = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_READ, addressInfo, ref data);
 
-                if (statusRead != CNXNAPI_STATUS.CNXNAPI_OK)
+                if (statusRead != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     throw new Exception($"Failed to read module register data for module {moduleIndex} at 0x45. Status: {statusRead}");
                 }
@@ -837,7 +834,7 @@ namespace IOManager
             new RegisterInfo { index = index, address = address },
             ref data);
 
-            if (writeStatus != CNXNAPI_STATUS.CNXNAPI_OK)
+            if (writeStatus != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception($"Failed to write to address {address:X} at index {index} with data {data}. Status: {writeStatus}");
             }
@@ -870,7 +867,7 @@ namespace IOManager
 
                 CNXNAPI_STATUS statusRead = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_READ, addressInfo, ref data);
 
-                if (statusRead != CNXNAPI_STATUS.CNXNAPI_OK)
+                if (statusRead != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     throw new Exception($"Failed to read module register data for module {moduleIdx} at 0x45. Status: {statusRead}");
                 }
@@ -1002,7 +999,7 @@ namespace IOManager
 
             var status = registerWrapper.OpenConnection(ipAddress);
 
-            if(status != CNXNAPI_STATUS.CNXNAPI_OK)
+            if(status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception("Failed to open connection.");
             }
@@ -1125,7 +1122,7 @@ namespace IOManager
                 var connectionType = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
                 CommunicationWrapper communicationWrapper = new CommunicationWrapper(communicationType, connectionType);
 
-                if (communicationWrapper.OpenConnection(ip) == CNXNAPI_STATUS.CNXNAPI_OK)
+                if (communicationWrapper.OpenConnection(ip) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     communicationWrapper.SetDHCPMode(enableDHCP);
                     communicationWrapper.CloseConnection();
@@ -1167,7 +1164,7 @@ namespace IOManager
 
             var status = registerWrapper.OpenConnection(ipAddress);
 
-            if (status != CNXNAPI_STATUS.CNXNAPI_OK)
+            if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception($"Failed to open connection to {ipAddress}. Status: {status}");
             }
@@ -1248,7 +1245,7 @@ namespace IOManager
             // writeData is passed by ref only because AccessRegister takes a ref; here it carries
             // the register number being selected, not data to store.
             var status = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_WRITE, new RegisterInfo { index = moduleIndex, address = 0x5B }, ref writeData);
-            if (status != CNXNAPI_STATUS.CNXNAPI_OK)
+            if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception($"Failed to write register {writeData} for module {moduleIndex}. Status: {status}");
             }
@@ -1257,7 +1254,7 @@ namespace IOManager
             ushort readResult = 0;
             status = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_READ, readInfo, ref readResult);
 
-            if (status != CNXNAPI_STATUS.CNXNAPI_OK)
+            if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
                 throw new Exception($"Failed to read register {writeData} for module {moduleIndex}. Status: {status}");
             }

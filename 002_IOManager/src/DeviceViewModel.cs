@@ -1,6 +1,5 @@
 namespace IOManager
 {
-    using MethodDecorator;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -34,12 +34,12 @@ namespace IOManager
             api = new CommunicationWrapper(ModuleDictionary.SupportedDevices[BoardID].commType, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
 
             // Revisions the hardware type does not have are shown as "N/A": MICRO boards have no
-            // FPGA revision and API boards have no firmware revision.
+            // FPGA revision and FPGA boards have no firmware revision.
             if(!IsConnected)
             {
                 if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.MICRO)
                     FPGARev = "N/A";
-                if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.API)
+                if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.FPGA)
                     FWRev = "N/A";
                 return;
             }
@@ -55,10 +55,10 @@ namespace IOManager
                 {
                     try
                     {
-                        CONNECTIONSTATUS connectionStatus = api.OpenConnection(ConnectionParam);
+                        CNXNAPI_STATUS connectionStatus = api.OpenConnection(ConnectionParam);
                         // When the open fails, the device is marked invalid and the connection is
                         // closed before returning, so later steps never run on a half-open link.
-                        if (connectionStatus != CONNECTIONSTATUS.CONNECTION_SUCCESS && IsConnected)
+                        if (connectionStatus != CNXNAPI_STATUS.CNXNAPI_SUCCESS && IsConnected)
                         {
                             MLMsgBox.Show("Instrument Manager", "The instrument you are trying to connect to is from a different Family or is not responding as expected.", MessageBoxButton.OK, ML.MessageBoxImage.Warning);
                             IsInvalid = true;
@@ -66,7 +66,7 @@ namespace IOManager
                             return;
                         }
                         EthernetInfo eInfo = new EthernetInfo();
-                        if (api.GetEthernetInfo(ref eInfo) == CONNECTIONSTATUS.CONNECTION_SUCCESS)
+                        if (api.GetEthernetInfo(ref eInfo) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
                             // The IP is replaced with the address the device reports, and later
                             // refreshes ping that value.
@@ -82,7 +82,7 @@ namespace IOManager
                             throw new Exception();
                         }
                         bool enableDHCP = false;
-                        if (api.GetDHCPMode(ref enableDHCP) == CONNECTIONSTATUS.CONNECTION_SUCCESS)
+                        if (api.GetDHCPMode(ref enableDHCP) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
                             EthernetSettings.EnableDHCPMode = enableDHCP;
                         }
@@ -90,7 +90,7 @@ namespace IOManager
                             EthernetSettings.EnableDHCPMode = false;
 
                         BoardInfo boardInfo = new BoardInfo();
-                        if (api.GetBoardInfo(ref boardInfo) == CONNECTIONSTATUS.CONNECTION_SUCCESS)
+                        if (api.GetBoardInfo(ref boardInfo) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
                             if (boardInfo.boardID != BoardID)
                             {
@@ -162,7 +162,7 @@ namespace IOManager
         
         public override string ConnectionParam => EthernetSettings.IP;
 
-        public override string ConnType => ConnectionStatus == DETECTIONTYPE.DETECTED ? 
+        public override string ConnType => ConnectionStatus == DETECTIONTYPE.ONLINE ? 
             "pack://application:,,,/Images/ethernet-connector-online.png" : 
             "pack://application:,,,/Images/ethernet-connector.png";
 

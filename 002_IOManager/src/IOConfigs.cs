@@ -176,11 +176,11 @@ namespace IOManager
                 // The update buttons show only while the device is online and reachable over
                 // Ethernet, and FPGA updates are hidden for MICRO boards; the test re-reads
                 // BoardID, so it checks the real ID, not the fallback.
-                FPGAUpdateVisibility = IsConnected ? (ModuleDictionary.SupportedDevices.ContainsKey(BoardID) && ModuleDictionary.SupportedDevices[BoardID].hwComType != ModuleDictionary.hwComType.MICRO && CommunicationType == CONNECTIONTYPE.ETHERNET) ? Visibility.Visible : Visibility.Collapsed : Visibility.Collapsed;
+                FPGAUpdateVisibility = IsConnected ? (ModuleDictionary.SupportedDevices.ContainsKey(BoardID) && ModuleDictionary.SupportedDevices[BoardID].hwComType != ModuleDictionary.hwComType.MICRO && CommunicationType == CONNECTIONTYPE.ETHERNET_CONNECTION) ? Visibility.Visible : Visibility.Collapsed : Visibility.Collapsed;
                 // FW updates are hidden for FPGA-only boards and need Ethernet or USB; because
                 // both visibilities are computed here, they change only when BoardID is set, not
                 // when the connection later changes.
-                FWUpdateVisibility = IsConnected ? (ModuleDictionary.SupportedDevices.ContainsKey(BoardID) && ModuleDictionary.SupportedDevices[BoardID].hwComType != ModuleDictionary.hwComType.FPGA && ((CommunicationType == CONNECTIONTYPE.ETHERNET) || (CommunicationType == CONNECTIONTYPE.USB_CONNECTION))) ? Visibility.Visible : Visibility.Collapsed : Visibility.Collapsed;
+                FWUpdateVisibility = IsConnected ? (ModuleDictionary.SupportedDevices.ContainsKey(BoardID) && ModuleDictionary.SupportedDevices[BoardID].hwComType != ModuleDictionary.hwComType.FPGA && ((CommunicationType == CONNECTIONTYPE.ETHERNET_CONNECTION) || (CommunicationType == CONNECTIONTYPE.USB_CONNECTION))) ? Visibility.Visible : Visibility.Collapsed : Visibility.Collapsed;
 
                 // The update visibilities have no change notification of their own, so a view sees
                 // them only if it rebinds after these notifications.

@@ -39,7 +39,7 @@ namespace IOManager
             CMIS_DeviceType = DeviceTypeDictionary[ModuleDictionary.SupportedDevices[BoardID].PID];
         }
 
-        public override string ConnType => ConnectionStatus == DETECTIONTYPE.DETECTED ?
+        public override string ConnType => ConnectionStatus == DETECTIONTYPE.ONLINE ?
             "pack://application:,,,/Images/usb-connector-online.png" :
             "pack://application:,,,/Images/usb-connector.png";
 

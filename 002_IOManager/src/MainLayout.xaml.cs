@@ -1,7 +1,5 @@
 using Microsoft.Win32;
-using MLDeviceLib;
 using MLFrameWork;
-using MLFrameWork.Helper;
 using Newtonsoft.Json;
 using Syncfusion.Windows.Shared;
 using Syncfusion.Windows.Tools.Controls;
@@ -44,6 +42,8 @@ namespace IOManager
         }
         public event EventHandler<licenseControl> OnIEnableContols;
         static MainLayout inst;
+        // The DeviceViewModel that MainLayout.xaml declares under the key "viewModel".
+        DeviceViewModel viewModel => (DeviceViewModel)Resources["viewModel"];
         public static MainLayout GetInstance()
         {
             return inst;
@@ -410,8 +410,8 @@ namespace IOManager
                             ethernetModel.EthernetSettings.NetMask = NetMask;
                             ethernetModel.EthernetSettings.Gateway = Gateway;
                             ethernetModel.Name = string.Format("{0}", RemoteIpEndPoint.Address);
-                            ethernetModel.PNB = MLDeviceLib.ModuleDictionary.SupportedDevices.ContainsKey(ethernetModel.BoardID) ?
-                            MLDeviceLib.ModuleDictionary.SupportedDevices[ethernetModel.BoardID].PortNB : "";
+                            ethernetModel.PNB = ModuleDictionary.SupportedDevices.ContainsKey(ethernetModel.BoardID) ?
+                            ModuleDictionary.SupportedDevices[ethernetModel.BoardID].PortNB : "";
 
                             autoDetectedModels.Add(ethernetModel);
 

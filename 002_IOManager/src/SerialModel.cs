@@ -70,9 +70,9 @@ namespace IOManager
         {
             get
             {
-                // AUTO shows the plain connector icon. Any other detection type shows the online
+                // OFFLINE shows the plain connector icon. Any other detection type shows the online
                 // variant.
-                if ((ConnectionStatus == DETECTIONTYPE.AUTO))
+                if ((ConnectionStatus == DETECTIONTYPE.OFFLINE))
                     return "pack://application:,,,/Images/serial-connector.png";
                 else
                     return "pack://application:,,,/Images/serial-connector-online.png";

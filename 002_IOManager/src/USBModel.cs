@@ -99,7 +99,7 @@ namespace IOManager
         {
             get
             {
-                if ((ConnectionStatus == DETECTIONTYPE.AUTO))
+                if ((ConnectionStatus == DETECTIONTYPE.OFFLINE))
                     return "pack://application:,,,/Images/usb-connector.png";
                 else
                     return "pack://application:,,,/Images/usb-connector-online.png";

@@ -26,7 +26,7 @@ namespace IOManager
             {
                 if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.MICRO)
                     FPGARev = "N/A";
-                if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.API)
+                if (ModuleDictionary.SupportedDevices[BoardID].hwComType == ModuleDictionary.hwComType.FPGA)
                     FWRev = "N/A";
                 return;
             }
@@ -45,7 +45,7 @@ namespace IOManager
 
         public override string ConnectionParam => VisaConfig.ResourceName;
 
-        public override string ConnType => ConnectionStatus == DETECTIONTYPE.DETECTED ?
+        public override string ConnType => ConnectionStatus == DETECTIONTYPE.ONLINE ?
             "pack://application:,,,/Images/visa-connector-online.png" :
             "pack://application:,,,/Images/visa-connector.png";
     }

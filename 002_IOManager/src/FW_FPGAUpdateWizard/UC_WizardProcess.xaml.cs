@@ -15,7 +15,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ML;
 using Microsoft.Win32;
-using MicroChipAPISharp;
+using MicroChipAPI_DVT;
 
 namespace IOManager.FW_FPGAUpdateWizard;
 
@@ -77,7 +77,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			CNXNAPI_STATUS cNXNAPI_STATUS = wrap.UpdateFirmware(b, ip);
 			if (cNXNAPI_STATUS == CNXNAPI_STATUS.CNXNAPI_UNSUPPORTED_FUNCTION)
 			{
-				MessageBox.Show("Unsupported Function with Ethernet", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show("Unsupported Function with Ethernet", "Error", MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
 				wizardInfo.UpdateSuccessful = false;
 				uc.ResetProgress();
 				return;
@@ -148,7 +148,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			createdDecryptedFiles.Clear();
 			if (selectedFilePaths == null || selectedFilePaths.Count == 0)
 			{
-				MessageBox.Show("No valid file paths provided.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show("No valid file paths provided.", "Error", MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
 				return;
 			}
 			Mouse.OverrideCursor = Cursors.Wait;
