@@ -41,4 +41,16 @@ public class ConnectionTests
 
         Assert.ThrowsAny<SocketException>(() => Connection.TCPConnect("127.0.0.1", port));
     }
+
+    [Fact]
+    public void PingsToLoopbackAreAnsweredAndAnUnparsableHostIsUnreachable()
+    {
+        Assert.True(Connection.PingDeviceConnection("127.0.0.1"));
+        Assert.False(Connection.PingDeviceConnection("not a host name!"));
+
+        Connection.PingDevice("127.0.0.1", 2, 1000, out bool success, out int averageRTT, out int packetLossPer);
+        Assert.True(success);
+        Assert.Equal(0, packetLossPer);
+        Assert.True(averageRTT >= 0);
+    }
 }
