@@ -231,8 +231,8 @@ namespace IOManager
         public string HWRev
         {
             get { return _hwRev; }
-            // Stored upper-cased, so a null value throws here.
-            set { _hwRev = value.ToUpper(); RaisePropertyChanged("HWRev"); }
+            // Stored upper-cased; a device that never connected has none.
+            set { _hwRev = value?.ToUpper(); RaisePropertyChanged("HWRev"); }
         }
 
         string _websiteLink;
@@ -249,9 +249,9 @@ namespace IOManager
             set
             {
                 _connectionStatus = value;
-                // The notifications name ConnectionType and ConnType; IsConnected gets none, so
+                // The notifications name ConnectionStatus and ConnType; IsConnected gets none, so
                 // bindings to it do not refresh.
-                RaisePropertyChanged("ConnectionType");
+                RaisePropertyChanged("ConnectionStatus");
                 RaisePropertyChanged("ConnType");
             }
         }
@@ -347,51 +347,51 @@ namespace IOManager
             set { ConnectionStatus = value ? DETECTIONTYPE.ONLINE : DETECTIONTYPE.OFFLINE; }
         }
 
-        EthernetConfig _ethernetSettings;
+        EthernetConfig _ethernetSettings = new EthernetConfig();
         public EthernetConfig EthernetSettings
         {
             get { return _ethernetSettings; }
             set { _ethernetSettings = value; RaisePropertyChanged("EthernetSettings"); }
         }
 
-        EthernetConfig _ethernetSettingsEdit;
+        EthernetConfig _ethernetSettingsEdit = new EthernetConfig();
         public EthernetConfig EthernetSettingsEdit
         {
             get { return _ethernetSettingsEdit; }
             set { _ethernetSettingsEdit = value; RaisePropertyChanged("EthernetSettingsEdit"); }
         }
 
-        UsbConfig _usbConfig;
+        UsbConfig _usbConfig = new UsbConfig();
         public UsbConfig UsbConfig
         {
             get { return _usbConfig; }
             set { _usbConfig = value; RaisePropertyChanged("UsbConfig"); }
         }
-        SerialConfig _serialConfig;
+        SerialConfig _serialConfig = new SerialConfig();
         public SerialConfig SerialConfig
         {
             get { return _serialConfig; }
             set { _serialConfig = value; RaisePropertyChanged("SerialConfig"); }
         }
-        InterconnectConfig _interconnectConfig;
+        InterconnectConfig _interconnectConfig = new InterconnectConfig();
         public InterconnectConfig InterconnectConfig
         {
             get { return _interconnectConfig; }
             set { _interconnectConfig = value; RaisePropertyChanged("InterconnectConfig"); }
         }
-        VisaConfig _visaConfig;
+        VisaConfig _visaConfig = new VisaConfig();
         public VisaConfig VisaConfig
         {
             get { return _visaConfig; }
             set { _visaConfig = value; RaisePropertyChanged("VisaConfig"); }
         }
-        AccessRegisterConfig _accessRegisterConfig;
+        AccessRegisterConfig _accessRegisterConfig = new AccessRegisterConfig();
         public AccessRegisterConfig AccessRegisterConfig
         {
             get { return _accessRegisterConfig; }
             set { _accessRegisterConfig = value; RaisePropertyChanged("AccessRegisterConfig"); }
         }
-        SendReceiveConfig _sendReceiveConfig;
+        SendReceiveConfig _sendReceiveConfig = new SendReceiveConfig();
         public SendReceiveConfig SendReceiveConfig
         {
             get { return _sendReceiveConfig; }

@@ -134,6 +134,19 @@ namespace IOManager
         }
 
 
+        /// <summary>
+        /// Joins the Delete event of the DeviceView in a tile to Delete_Click; XAML joins no event
+        /// of this program's own controls inside a template.
+        /// </summary>
+        private void TileBody_Loaded(object sender, RoutedEventArgs e)
+        {
+            foreach (var view in ((Panel)sender).Children.OfType<DeviceView>())
+            {
+                view.Delete -= Delete_Click;
+                view.Delete += Delete_Click;
+            }
+        }
+
         [AddToLog]
         private void btn_filter_Click(object sender, RoutedEventArgs e)
         {
@@ -210,8 +223,8 @@ namespace IOManager
                                      (btn_serial?.IsChecked == true && device is SerialModel) ||
                                      (btn_visa?.IsChecked == true && device is VisaModel);
 
-                    // Family names are compared against the checkbox Content text exactly, so
-                    // device.Family must equal strings such as "Family 3".
+                    // Family names are compared against the checkbox Content text exactly; the
+                    // boxes carry the family names of ModuleDictionary, such as "DSO".
                     bool familyMatch = !filterByFamilies || selectedFamilies.Contains(device.Family);
 
                     if (status && typeMatch && familyMatch)
@@ -826,10 +839,10 @@ namespace IOManager
                     model.ConnectionStatus = DETECTIONTYPE.OFFLINE;
                 }
 
-                // This renaming is overwritten on the next line, but index is still incremented
-                // when the condition holds. That changes the suffix given to later unnamed
-                // devices.
-                if (model.Name.StartsWith("Cartridge", StringComparison.OrdinalIgnoreCase))
+                // The new model has no name yet, so the stored one is tested. This renaming is
+                // overwritten on the next line, but index is still incremented when the condition
+                // holds. That changes the suffix given to later unnamed devices.
+                if (item.Name?.StartsWith("Cartridge", StringComparison.OrdinalIgnoreCase) == true)
                 {
                     model.Name = string.Format("{0}_{1}", item.ModuleName, index++);
                 }
