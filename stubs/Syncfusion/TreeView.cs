@@ -82,13 +82,14 @@ namespace Syncfusion.UI.Xaml.TreeView
         {
             if (restoring)
                 return;
-            if (e.NewValue != null && e.NewValue == refused && selectedNode != null)
+            if (e.NewValue != null && e.NewValue == refused)
             {
                 // The tree selected a node on its own (one closed over the selected node) and the
                 // node's IsSelected was refused: the last selected node takes the selection back
                 // without a SelectionChanged
                 restoring = true;
-                selectedNode.IsSelected = true;
+                if (selectedNode != null)
+                    selectedNode.IsSelected = true;
                 restoring = false;
                 return;
             }
