@@ -97,21 +97,27 @@ namespace MicroChipAPI_DVT
         static extern bool apiResetMCUBoot(nint Instance);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_sendCommand")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiSendCommand(nint Instance, char Command, uint Retries, uint retryDelayInMs);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_loadHex")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiLoadHex(nint Instance, string filePath, bool isEncrypted);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_encryptHex")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiEncryptHex(nint Instance, string filePath, string enc_filePath);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_decryptHex")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiDecryptHex(nint Instance, string enc_filePath, string filePath);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_dumpMemory")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiDumpMemory(nint Instance, bool reconstruct, bool encrypt, string filePath);
 
         [DllImport(DLLPath, CallingConvention = CallingConvention.StdCall, EntryPoint = "mlblapi_ping")]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool apiPing(string hostIP, ref PINGRESULT pingSuccess);
 
         //Due to the way the backend is implemented, calls cannot be made in parallel

@@ -5,6 +5,10 @@
  * Encryption is a XOR with a fixed key, so an encrypted file decrypts back to the original.
  * Ping answers for loopback hosts and never sends anything. Built for Linux by the test project
  * as MicroChipAPILib.dll.so, the name .NET probes for the DllImport "MicroChipAPILib.dll".
+ *
+ * Like the library, every call that answers true or false returns a one-byte bool: only the low
+ * byte of the return register holds it. The bytes above it are left set, as a real call may leave
+ * them, so a caller that reads more than that one byte takes a false for true.
  */
 #include <stdbool.h>
 #include "IntelHex.h"
@@ -17,6 +21,10 @@ typedef struct {
     uint8_t *image;
     uint32_t length, origin;
 } Bootloader;
+
+typedef uint32_t OneByteBool;
+
+static OneByteBool oneByteBool(int value) { return 0xFFFFFF00u | (value != 0); }
 
 static const uint8_t key[] = { 0x5A, 0xC3, 0x96, 0x3C };
 
@@ -76,22 +84,21 @@ void *mlblapi_destroyInstance(void *instance)
     return NULL;
 }
 
-bool mlblapi_openPort(void *instance) { return instance != NULL; }
+OneByteBool mlblapi_openPort(void *instance) { return oneByteBool(instance != NULL); }
 
-bool mlblapi_closePort(void *instance) { return instance != NULL; }
+OneByteBool mlblapi_closePort(void *instance) { return oneByteBool(instance != NULL); }
 
-bool mlblapi_connectBootloader(void *instance)
+OneByteBool mlblapi_connectBootloader(void *instance)
 {
     Bootloader *boot = instance;
-    if (!boot)
-        return false;
-    boot->bootloaderConnected = true;
-    return true;
+    if (boot)
+        boot->bootloaderConnected = true;
+    return oneByteBool(boot != NULL);
 }
 
-bool mlblapi_resetMCUBoot(void *instance) { return instance != NULL; }
+OneByteBool mlblapi_resetMCUBoot(void *instance) { return oneByteBool(instance != NULL); }
 
-int mlblapi_sendCommand(void *instance, char command, unsigned retries, unsigned retryDelayInMs)
+static int sendCommand(void *instance, char command, unsigned retries, unsigned retryDelayInMs)
 {
     Bootloader *boot = instance;
     (void)retries;
@@ -116,7 +123,12 @@ int mlblapi_sendCommand(void *instance, char command, unsigned retries, unsigned
     }
 }
 
-int mlblapi_loadHex(void *instance, const char *path, int isEncrypted)
+OneByteBool mlblapi_sendCommand(void *instance, char command, unsigned retries, unsigned retryDelayInMs)
+{
+    return oneByteBool(sendCommand(instance, command, retries, retryDelayInMs));
+}
+
+static int loadHex(void *instance, const char *path, int isEncrypted)
 {
     Bootloader *boot = instance;
     long size;
@@ -139,21 +151,26 @@ int mlblapi_loadHex(void *instance, const char *path, int isEncrypted)
     return 1;
 }
 
-int mlblapi_encryptHex(void *instance, const char *path, const char *encryptedPath)
+OneByteBool mlblapi_loadHex(void *instance, const char *path, int isEncrypted)
 {
-    return instance != NULL && cryptFile(path, encryptedPath);
+    return oneByteBool(loadHex(instance, path, isEncrypted));
 }
 
-int mlblapi_decryptHex(void *instance, const char *encryptedPath, const char *path)
+OneByteBool mlblapi_encryptHex(void *instance, const char *path, const char *encryptedPath)
 {
-    return instance != NULL && cryptFile(encryptedPath, path);
+    return oneByteBool(instance != NULL && cryptFile(path, encryptedPath));
+}
+
+OneByteBool mlblapi_decryptHex(void *instance, const char *encryptedPath, const char *path)
+{
+    return oneByteBool(instance != NULL && cryptFile(encryptedPath, path));
 }
 
 /*
  * Writes the loaded memory to a file: rebuilt as Intel HEX when reconstruct is set, else as raw
  * bytes, and encrypted when encrypt is set.
  */
-int mlblapi_dumpMemory(void *instance, int reconstruct, int encrypt, const char *path)
+static int dumpMemory(void *instance, int reconstruct, int encrypt, const char *path)
 {
     Bootloader *boot = instance;
     char *out;
@@ -192,12 +209,17 @@ int mlblapi_dumpMemory(void *instance, int reconstruct, int encrypt, const char 
     return written;
 }
 
+OneByteBool mlblapi_dumpMemory(void *instance, int reconstruct, int encrypt, const char *path)
+{
+    return oneByteBool(dumpMemory(instance, reconstruct, encrypt, path));
+}
+
 /* Answers loopback hosts with an echo reply and others with a timeout, without sending anything. */
-int mlblapi_ping(const char *host, int *result)
+OneByteBool mlblapi_ping(const char *host, int *result)
 {
     if (!host || !*host)
-        return 0;
+        return oneByteBool(0);
     *result = strncmp(host, "127.", 4) == 0 || strcmp(host, "localhost") == 0 || strcmp(host, "::1") == 0
         ? RECEIVEDECHOREPLY : REQUESTTIMEOUT;
-    return 1;
+    return oneByteBool(1);
 }

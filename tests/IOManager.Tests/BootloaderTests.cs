@@ -40,6 +40,7 @@ public class BootloaderTests
 
         Assert.True(wrapper.ConnectBootloader());
         Assert.False(wrapper.SendCommand((char)T_COMMANDS.PROGRAM_FLASH, 3, 5000));
+        Assert.False(wrapper.LoadHexFile(hex + ".missing", false));
         Assert.True(wrapper.LoadHexFile(hex, false));
         Assert.True(wrapper.SendCommand((char)T_COMMANDS.ERASE_FLASH, 3, 5000));
         Assert.True(wrapper.SendCommand((char)T_COMMANDS.PROGRAM_FLASH, 3, 5000));
@@ -55,6 +56,7 @@ public class BootloaderTests
         string encrypted = hex + ".enc", decrypted = hex + ".dec", dump = hex + ".dump";
         using var wrapper = new APIWrapper("127.0.0.1");
 
+        Assert.False(wrapper.DumpMemory(true, false, dump));
         Assert.True(wrapper.EncryptFile(hex, encrypted));
         Assert.NotEqual(File.ReadAllBytes(hex), File.ReadAllBytes(encrypted));
         Assert.True(wrapper.DecryptFile(decrypted, encrypted));
