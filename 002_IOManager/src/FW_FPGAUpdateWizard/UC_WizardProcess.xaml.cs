@@ -155,6 +155,8 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			lb_Status.Content = "";
 			btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = false)));
 			wizardInfo.IsRunning = true;
+			// Each file sets the device's board ID while it runs; the device gets its own back after.
+			int deviceBoardID = wizardInfo.device.BoardID;
 			try
 			{
 				ProgressBar.ResetProgress();
@@ -191,8 +193,9 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 											{ 3, 2 },
 											{ 4, 3 }
 										};
-										int slot = boardToLaneMap[currentIndex];
-										ip = BoardIdManager.Instance.GetIPByIndex(slot);
+										// Index 5 is the main device, at its own address.
+										int slot = boardToLaneMap.ContainsKey(currentIndex) ? boardToLaneMap[currentIndex] : currentIndex;
+										ip = currentIndex == 5 ? wizardInfo.device.EthernetSettings.IP : BoardIdManager.Instance.GetIPByIndex(slot);
 										if (string.IsNullOrWhiteSpace(ip))
 										{
 											wizardInfo.UpdateSuccessful = false;
@@ -238,6 +241,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 												wizardInfo.UpdateSuccessful = false;
 												lb_Status.Content = "Failed to ping device at " + ip + ".";
 												lb_Status.Foreground = Brushes.Red;
+												wrap.DestroyInstance();
 												continue;
 											}
 											byte[] fwBytes = File.ReadAllBytes(bool1File);
@@ -247,6 +251,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 												wizardInfo.UpdateSuccessful = false;
 												lb_Status.Content = "Failed to connect to device at " + ip + ".";
 												lb_Status.Foreground = Brushes.Red;
+												wrap.DestroyInstance();
 												continue;
 											}
 											wizardInfo.UpdateSuccessful = wrap.SendBinaryData(fwBytes, fwBytes.Length, 60, ip, ref status) == CNXNAPI_STATUS.CNXNAPI_SUCCESS;
@@ -330,7 +335,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 											{
 												bin = File.ReadAllBytes(bool1Path);
 											}
-											await SupportedUpdateFirmware(wrap2, conType2, bin, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
+											await SupportedUpdateFirmware(wrap2, conType2, bin, ip2, wizardInfo.MaintenanceParams, ProgressBar);
 											wrap2.CloseConnection();
 										}
 										else
@@ -371,6 +376,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			}
 			finally
 			{
+				wizardInfo.device.BoardID = deviceBoardID;
 				Mouse.OverrideCursor = null;
 				wizardInfo.IsRunning = false;
 				btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = true)));
@@ -437,6 +443,10 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 							await Task.Delay(500);
 							byte[] fwBytes3 = File.ReadAllBytes(tb_filePath.Text);
 							await SupportedUpdateFirmware(wrap3, conType, fwBytes3, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
+						}
+						else
+						{
+							wizardInfo.UpdateSuccessful = false;
 						}
 					}
 					else
@@ -614,7 +624,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 				Directory.CreateDirectory(tempExtractRoot);
 				foreach (string file in dlg.FileNames)
 				{
-					string zipPath = Path.ChangeExtension(file, ".zip");
+					string zipPath = Path.Combine(tempExtractRoot, Path.GetFileNameWithoutExtension(file) + ".zip");
 					string extractPath = Path.Combine(tempExtractRoot, Path.GetFileNameWithoutExtension(file));
 					try
 					{
@@ -674,7 +684,8 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 
 	private static readonly byte[] key = new byte[5] { 0, 0, 0, 0, 0 };
 
-	private static byte[] GlobData = new byte[1048576];
+	// 2 MB: the program flash that the extended address limit 0x1D1F (7455) admits.
+	private static byte[] GlobData = new byte[2097152];
 
 	private static uint FileLen = 0u;
 
@@ -709,13 +720,19 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 		{
 			do
 			{
-				byte[] Data = new byte[16];
+				byte[] Data = new byte[256];
 				GetLineStructure(file.ReadLine(), ref Len, ref Adr, ref type, ref NewAdr, Data);
-				if (type == 4 && NewAdr > 0)
+				if (type == 4)
 				{
+					// A segment above the limit, or segment 0, clears the base, so its data is
+					// skipped rather than written over the previous segment's.
 					if (NewAdr <= 7455)
 					{
 						tadr = NewAdr << 16;
+					}
+					else
+					{
+						tadr = 0u;
 					}
 					NewAdr = 0u;
 				}
