@@ -45,8 +45,8 @@ namespace IOManager
             // Translates the reported port number into the slot used by the view: port 3 goes to
             // IP 1, port 4 to IP 2, port 2 to IP 3, port 1 to IP 4, and port 5 to the main IP.
             // Ports not listed keep their own number and fall through to the default case.
-            // EditEthernetSettingsUsingUsb uses the inverse of this mapping, so both must change
-            // together.
+            // EditEthernetSettingsUsingUsb reads each port's address back from the same field, so
+            // both must change together.
             Dictionary<int, int> portMap = new Dictionary<int, int>
             {
                 { 3, 1 },
@@ -95,8 +95,7 @@ namespace IOManager
         /// Applies the edited Ethernet settings to each linked module over USB, one connection per
         /// reported port. On a given port, a DHCP change takes priority: if the DHCP flag differs,
         /// only DHCP is written and the IP settings are skipped. A port that fails to connect is
-        /// skipped with no cleanup, and any exception is swallowed, so failures show only in
-        /// console output.
+        /// skipped, and an exception stops the remaining ports and is logged and reported.
         /// </summary>
         public async void EditEthernetSettingsUsingUsb()
         {
@@ -143,16 +142,16 @@ namespace IOManager
                             string netmask = deviceModel.EthernetSettingsEdit.NetMask;
                             string gateway = deviceModel.EthernetSettingsEdit.Gateway;
 
-                            // This is the inverse of the port map in InitializeDeviceMap: port 1
-                            // writes the IP 3 field, port 2 IP 4, port 3 IP 1, port 4 IP 2, and
-                            // port 5 the main IP. Both tables have to agree.
+                            // Each port writes the field that InitializeDeviceMap fills from it:
+                            // port 1 writes the IP 4 field, port 2 IP 3, port 3 IP 1, port 4 IP 2,
+                            // and port 5 the main IP. Both tables have to agree.
                             switch (networkInfo.PortNumber)
                             {
                                 case 1:
-                                    ipAddress = deviceModel.IPAddress3;
+                                    ipAddress = deviceModel.IPAddress4;
                                     break;
                                 case 2:
-                                    ipAddress = deviceModel.IPAddress4;
+                                    ipAddress = deviceModel.IPAddress3;
                                     break;
                                 case 3:
                                     ipAddress = deviceModel.IPAddress1;
@@ -197,13 +196,19 @@ namespace IOManager
                             registerWrapper.CloseConnection();
                             registerWrapper.DestroyInstance();
                         }
+                        else
+                        {
+                            registerWrapper.DestroyInstance();
+                        }
 
                     }
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MLFrameWork.Logger.Exception(ex);
+                MLMsgBox.Show("Error", "Failed to apply changes", MessageBoxButton.OK, ML.MessageBoxImage.Error);
             }
 
         }
@@ -424,7 +429,8 @@ namespace IOManager
             catch (Exception ex)
             {
                 MLFrameWork.Logger.Exception(ex);
-
+                // A write that throws skips the close above.
+                (this.DataContext as DeviceModel)?.api?.CloseConnection();
             }
             finally
             {
@@ -742,6 +748,7 @@ namespace IOManager
 
         private void OnReadIPAddressButtonClick(object sender, RoutedEventArgs e)
         {
+            CommunicationWrapper registerWrapper = null;
             try
             {
 
@@ -771,7 +778,7 @@ namespace IOManager
                 // The edit IP is reset to the stored IP first, so module registers are always read
                 // from the device's current address, not from a half-edited one.
                 deviceModel.EthernetSettingsEdit.IP = deviceModel.EthernetSettings.IP;
-                CommunicationWrapper registerWrapper = new CommunicationWrapper(CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
+                registerWrapper = new CommunicationWrapper(CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
                 var moduleData = ReadIPAddressesFromRegisters(registerWrapper, deviceModel.EthernetSettingsEdit.IP.ToString());
                 // Board IDs are read in the same pass, since WriteI2C and GetBoardIdForIP need
                 // both the IP map and the board ID map to share the same module indices.
@@ -821,8 +828,12 @@ namespace IOManager
 
                 registerWrapper.DestroyInstance();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed read leaves the connection open; it is closed and released here.
+                MLFrameWork.Logger.Exception(ex);
+                registerWrapper?.CloseConnection();
+                registerWrapper?.DestroyInstance();
             }
         }
 
@@ -904,14 +915,14 @@ namespace IOManager
 
         private void DeviceView_Loaded(object sender, RoutedEventArgs e)
         {
-
+            CommunicationWrapper registerWrapper = null;
             try
             {
                 DeviceModel deviceModel = this.DataContext as DeviceModel;
 
                 if (deviceModel == null)
                 {
-                    MessageBox.Show("Error", "DataContext is not set or is not of type DeviceModel.", MessageBoxButton.OK);
+                    MessageBox.Show("DataContext is not set or is not of type DeviceModel.", "Error", MessageBoxButton.OK);
                     return;
                 }
 
@@ -958,10 +969,10 @@ namespace IOManager
                     }
                 }
 
-                var registerWrapper = new CommunicationWrapper(CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
+                registerWrapper = new CommunicationWrapper(CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
                 // Board IDs and module revisions are read over Ethernet at the stored IP for every
                 // "Special_Instruments" device, and the exact, case-sensitive family match is used
-                // here. Failures end in the empty catch, so the view stays as it is.
+                // here. A failure is logged, the connection released, and the view stays as it is.
                 if (deviceModel.Family == "Special_Instruments")
                 {
                     ReadBoardIdFromRegisters(registerWrapper, deviceModel.EthernetSettings.IP.ToString()); // Read all Board IDs
@@ -970,8 +981,11 @@ namespace IOManager
                 }
                 registerWrapper.DestroyInstance();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MLFrameWork.Logger.Exception(ex);
+                registerWrapper?.CloseConnection();
+                registerWrapper?.DestroyInstance();
             }
         }
 
@@ -1116,8 +1130,8 @@ namespace IOManager
                 }
                 
 
-                // A board ID of 0 from GetBoardIdForIP is looked up in the dictionary as it is;
-                // the loop only skips an IP when that lookup throws.
+                // GetBoardIdForIP throws for an IP with no module in the maps, such as an edited
+                // one, and the loop skips that IP.
                 var communicationType = ModuleDictionary.SupportedDevices[boardId].commType;
                 var connectionType = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
                 CommunicationWrapper communicationWrapper = new CommunicationWrapper(communicationType, connectionType);
@@ -1126,15 +1140,14 @@ namespace IOManager
                 {
                     communicationWrapper.SetDHCPMode(enableDHCP);
                     communicationWrapper.CloseConnection();
-                    communicationWrapper.DestroyInstance();
                 }
+                communicationWrapper.DestroyInstance();
             }
         }
 
         /// <summary>
         /// Finds the board ID for a linked module by its IP, joining the IP map and the board ID
-        /// map on module index. Returns 0 when no module matches, so callers should not treat 0 as
-        /// a real board ID.
+        /// map on module index. Throws KeyNotFoundException when no module matches.
         /// </summary>
         public static ushort GetBoardIdForIP(string ip)
         {
@@ -1149,7 +1162,7 @@ namespace IOManager
                 }
             }
 
-            return 0;
+            throw new KeyNotFoundException($"No module with board ID found at {ip}.");
         }
 
         /// <summary>
