@@ -74,7 +74,7 @@ namespace IOManager
             {
                 // Send uses the default timeout, so this blocks the calling thread until a reply
                 // comes or the wait runs out.
-                Ping mypingClass = new Ping();
+                using Ping mypingClass = new Ping();
                 if (mypingClass.Send(IP).Status == IPStatus.Success)
                 {
                     return true;
@@ -101,7 +101,7 @@ namespace IOManager
         public static void PingDevice(string host, int numberOfPings, int pingTimeout, out bool success, out int averageRTT, out int packetLossPer)
         {
             success = false;
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             // Create a buffer of 32 bytes of data to be transmitted.
             PingOptions options = new PingOptions();
             // Send the ping.
@@ -229,7 +229,7 @@ namespace IOManager
                 // An address that does not parse returns an empty string and does not run arp.
                 if (!IPAddress.TryParse(IP, out IPAddress address))
                     return mac;
-                Process p = new Process
+                using Process p = new Process
                 {
                     StartInfo = new ProcessStartInfo()
                     {
@@ -246,9 +246,8 @@ namespace IOManager
                 // piece 3 are the first octet, and the first two characters of piece 8 are the
                 // last octet.
                 string[] output = p.StandardOutput.ReadToEnd().Split('-');
-                // This check lets exactly 8 pieces through, but index 8 then throws
-                // IndexOutOfRangeException, which is rethrown.
-                if (output.Length >= 8)
+                // Pieces 3 to 8 must all be there, so at least 9 pieces are needed.
+                if (output.Length > 8)
                     mac = output[3].Substring(Math.Max(0, output[3].Length - 2)) + ":" + output[4] + ":" + output[5] + ":" + output[6] + ":" + output[7] + ":" + output[8].Substring(0, 2);
 
                 return mac.ToUpper();
@@ -322,15 +321,15 @@ namespace IOManager
         {
             try
             {
-                // bestIfIndex is fetched here but never compared below. The mask returned is the
-                // first IPv4 unicast mask of the first IPv4-capable adapter listed.
+                // The mask returned is the first IPv4 unicast mask of the adapter whose IPv4 or IPv6
+                // index is the routed interface index, as GetGatewayFromIP matches it.
                 var best_interface = GetBestInterface(BitConverter.ToUInt32(destinationAddress.GetAddressBytes(), 0),
                                                   out uint bestIfIndex);
                 if (best_interface != 0)
                     throw new Win32Exception(best_interface);
                 foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if (nic.Supports(NetworkInterfaceComponent.IPv4))
+                    if (nic.Supports(NetworkInterfaceComponent.IPv4) && nic.GetIPProperties().GetIPv4Properties()?.Index == bestIfIndex)
                     {
                         foreach (var ip in nic.GetIPProperties().UnicastAddresses)
                         {
@@ -340,7 +339,7 @@ namespace IOManager
                             }
                         }
                     }
-                    if (nic.Supports(NetworkInterfaceComponent.IPv6))
+                    if (nic.Supports(NetworkInterfaceComponent.IPv6) && nic.GetIPProperties().GetIPv6Properties()?.Index == bestIfIndex)
                     {
                         foreach (var ip in nic.GetIPProperties().UnicastAddresses)
                         {
@@ -407,9 +406,8 @@ namespace IOManager
                 // that SendMessage uses.
                 socketConnection = new TcpClient("localhost", 8052);
                 Byte[] bytes = new Byte[1024];
-                // When Read returns 0 (the peer closed), the using block disposes the stream. On
-                // the next pass GetStream on the closed client throws InvalidOperationException,
-                // which this SocketException handler does not catch.
+                // When Read returns 0 the peer has closed: the using block disposes the stream and
+                // the loop ends, since GetStream on the closed client would throw.
                 while (true)
                 {
                     // Get a stream object for reading 				
@@ -428,6 +426,7 @@ namespace IOManager
                             Logger.Info("server message received as: " + serverMessage);
                         }
                     }
+                    break;
                 }
             }
             catch (SocketException socketException)
