@@ -33,9 +33,8 @@ namespace IOManager
                 if (string.IsNullOrEmpty(usbParams))
                     return; 
 
-                // The connection is opened only for the two reads and closed at once. If
-                // UpdateEthernetSettings or UpdateBoardInfo throws, the catch is reached without
-                // CloseConnection.
+                // The connection is opened only for the two reads and closed at once, by the catch
+                // when UpdateEthernetSettings or UpdateBoardInfo throws.
                 if (api.OpenConnection(usbParams) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     return;
 
@@ -46,6 +45,7 @@ namespace IOManager
             }
             catch (Exception ex)
             {
+                api?.CloseConnection();
                 HandleException(ex, "An error occurred during USB model initialization.");
             }
         }
@@ -80,6 +80,7 @@ namespace IOManager
             }
             catch (Exception ex)
             {
+                api?.CloseConnection();
                 HandleException(ex, "An error occurred during USB device refresh.");
                 SetDefaultValuesForEthernetAndBoardInfo();
             }
@@ -188,6 +189,7 @@ namespace IOManager
         }
         private void HandleException(Exception ex, string message)
         {
+            MLFrameWork.Logger.Exception(ex, message);
         }
 
     }
