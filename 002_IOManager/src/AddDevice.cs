@@ -356,13 +356,16 @@ namespace IOManager
                 if (viewModel != null)
                 {
                     //Update "Instrument Count" in this window when the view model reports a change
-                    viewModel.PropertyChanged += (s, e) =>
+                    PropertyChangedEventHandler onCountChanged = (s, e) =>
                     {
                         if (e.PropertyName == "InstrumentCount")
                         {
-                            NotifyPropertyChanged(nameof(InstrumentCount));
+                            InstrumentCount = viewModel.InstrumentCount;
                         }
                     };
+                    viewModel.PropertyChanged += onCountChanged;
+                    // The view model outlives the dialog, so the handler is removed when it closes.
+                    Closed += (s, e) => viewModel.PropertyChanged -= onCountChanged;
                 }
                 if (!viewModel.AllowCustomDevices)
                     mviewmodel.Families.Remove(mviewmodel.Families.FirstOrDefault(item => item.Name == "Custom"));
@@ -464,8 +467,8 @@ namespace IOManager
                             // shown while it runs. When IsInvalid is set, the dialog returns
                             // without a message here.
                             Mouse.OverrideCursor = Cursors.Wait;
-                            deviceModelEthernet.Refresh();
-                            Mouse.OverrideCursor = null;
+                            try { deviceModelEthernet.Refresh(); }
+                            finally { Mouse.OverrideCursor = null; }
                             if (deviceModelEthernet.IsInvalid)
                                 return;
                             break;

@@ -249,9 +249,9 @@ namespace IOManager
             set
             {
                 _connectionStatus = value;
-                // The notifications name ConnectionStatus and ConnType; IsConnected gets none, so
-                // bindings to it do not refresh.
+                // IsConnected and ConnType are read from ConnectionStatus, so they are notified too.
                 RaisePropertyChanged("ConnectionStatus");
+                RaisePropertyChanged("IsConnected");
                 RaisePropertyChanged("ConnType");
             }
         }

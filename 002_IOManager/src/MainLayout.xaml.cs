@@ -697,9 +697,9 @@ namespace IOManager
             {
                 BusyBee.IsBusy = true;
                 var result = await ImportWorkspace();
-                // This label is overwritten by UpdateFilter, which resets it to Devices.Count.
-                lbl_nb_device.Content = $"Number of Devices: {result.TotalDevices}";
+                // UpdateFilter resets the label to Devices.Count, so the total is set after it.
                 UpdateFilter(); 
+                lbl_nb_device.Content = $"Number of Devices: {result.TotalDevices}";
             }
             catch (Exception ex)
             {
@@ -747,10 +747,9 @@ namespace IOManager
             List<int> boardIDs = new List<int>();
             List<string> deviceNames = new List<string>();
 
-            // The existing list is cleared before any item is processed, so a failure partway
-            // leaves only the items already added.
-            viewModel.Devices.Clear();
-            viewModel.Temp.Clear();
+            // The existing list is replaced only once every item is processed, so a failure
+            // partway keeps the previous workspace.
+            List<DeviceModel> imported = new List<DeviceModel>();
 
             foreach (var item in devices)
             {
@@ -789,17 +788,18 @@ namespace IOManager
                     model.InstrumentCount = item.InstrumentCount;
 
                     // Refresh runs only for reachable devices and runs off the UI thread. The wait
-                    // cursor is cleared afterwards only if Refresh does not throw.
+                    // cursor is cleared afterwards, also when Refresh throws.
                     if (model.ConnectionStatus == DETECTIONTYPE.ONLINE && model.IsMLDevice)
                     {
                         Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                        await Task.Run(() => { model.Refresh(); });
-                        Mouse.OverrideCursor = null;
+                        try { await Task.Run(() => { model.Refresh(); }); }
+                        finally { Mouse.OverrideCursor = null; }
                     }
                 }
                 else if (item.CommunicationType == CONNECTIONTYPE.USB_CONNECTION)
                 {
-                    string USB = $"{item.UsbConfig.Port},{item.UsbConfig.VID},{item.UsbConfig.PID}";
+                    // The connection string takes VID and PID in decimal, as the USB scan builds it.
+                    string USB = item.UsbConfig.usbConnection;
                     model = new USBModel(USB, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.UsbConfig.Port = Convert.ToUInt16(item.UsbConfig.Port);
                     model.UsbConfig.PID = item.UsbConfig.PID;
@@ -852,8 +852,7 @@ namespace IOManager
 
                 boardIDs.Add(model.BoardID);
                 deviceNames.Add(model.Name);
-                viewModel.Devices.Add(model);
-                viewModel.Temp.Add(model);
+                imported.Add(model);
 
                 // A device whose name starts with "Cartridge" adds its InstrumentCount to the
                 // total, while every other device adds 1. The label set by the import handler can
@@ -862,6 +861,14 @@ namespace IOManager
                     totalCount += model.InstrumentCount;
                 else
                     totalCount += 1;
+            }
+
+            viewModel.Devices.Clear();
+            viewModel.Temp.Clear();
+            foreach (var model in imported)
+            {
+                viewModel.Devices.Add(model);
+                viewModel.Temp.Add(model);
             }
 
             // This sets the label to Devices.Count. The import button handler then overwrites it
@@ -1126,8 +1133,9 @@ namespace IOManager
 
         private void SetAllFilters(bool isChecked)
         {
-            // Set all checkboxes inside FamilyGroup to the requested state
-            foreach (var chk in FindVisualChildren<System.Windows.Controls.CheckBox>(FamilyGroup))
+            // Set all checkboxes inside FamilyGroup to the requested state; the cached boxes are
+            // there even before the dropdown is first opened.
+            foreach (var chk in _familyCheckBoxes)
             {
                 chk.IsChecked = isChecked;
             }
@@ -1145,7 +1153,7 @@ namespace IOManager
         {
 
             var allCheckBoxes = new List<System.Windows.Controls.CheckBox>();
-            allCheckBoxes.AddRange(FindVisualChildren<System.Windows.Controls.CheckBox>(FamilyGroup));
+            allCheckBoxes.AddRange(_familyCheckBoxes);
             allCheckBoxes.AddRange(new[] { btn_online, btn_offline, btn_usb, btn_ethernet, btn_serial, btn_visa });
 
             var visibleCheckBoxes = allCheckBoxes.Where(cb => cb.Visibility == Visibility.Visible);
