@@ -194,8 +194,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 											{ 4, 3 }
 										};
 										// Index 5 is the main device, at its own address.
-										int slot = boardToLaneMap.ContainsKey(currentIndex) ? boardToLaneMap[currentIndex] : currentIndex;
-										ip = currentIndex == 5 ? wizardInfo.device.EthernetSettings.IP : BoardIdManager.Instance.GetIPByIndex(slot);
+										ip = currentIndex == 5 ? wizardInfo.device.EthernetSettings.IP : BoardIdManager.Instance.GetIPByIndex(boardToLaneMap[currentIndex]);
 										if (string.IsNullOrWhiteSpace(ip))
 										{
 											wizardInfo.UpdateSuccessful = false;
