@@ -74,15 +74,15 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 		if (conType == CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION)
 		{
 			uc.UpdateProgress(20, "Starting Ethernet firmware update...");
-			CNXNAPI_STATUS cNXNAPI_STATUS = wrap.UpdateFirmware(b, ip);
-			if (cNXNAPI_STATUS == CNXNAPI_STATUS.CNXNAPI_UNSUPPORTED_FUNCTION)
+			CNXNAPI_STATUS status = wrap.UpdateFirmware(b, ip);
+			if (status == CNXNAPI_STATUS.CNXNAPI_UNSUPPORTED_FUNCTION)
 			{
 				MessageBox.Show("Unsupported Function with Ethernet", "Error", MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
 				wizardInfo.UpdateSuccessful = false;
 				uc.ResetProgress();
 				return;
 			}
-			if (cNXNAPI_STATUS == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
+			if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 			{
 				uc.UpdateProgress(30, "Firmware uploaded successfully");
 				uc.UpdateProgress(10, "Waiting for device to finish internal programming...");
@@ -106,12 +106,12 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 						}
 						await Task.Delay(5000);
 						elapsedTime += 5000;
-						int num = 50 + (int)((double)elapsedTime / 120000.0 * 40.0);
-						if (num > 90)
+						int percent = 50 + (int)(elapsedTime / 120000.0 * 40.0);
+						if (percent > 90)
 						{
-							num = 90;
+							percent = 90;
 						}
-						uc.UpdateProgress(num - uc.ProgressValue, $"Waiting response from device... {num}%");
+						uc.UpdateProgress(percent - uc.ProgressValue, $"Waiting response from device... {percent}%");
 					}
 				}
 				if (!isPingSuccessful)
@@ -153,7 +153,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			}
 			Mouse.OverrideCursor = Cursors.Wait;
 			lb_Status.Content = "";
-			btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = false)));
+			btn_browseFile.IsEnabled = bt_Download.IsEnabled = wizardInfo.EnableFinish = wizardInfo.EnableBack = false;
 			wizardInfo.IsRunning = true;
 			// Each file sets the device's board ID while it runs; the device gets its own back after.
 			int deviceBoardID = wizardInfo.device.BoardID;
@@ -171,9 +171,9 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 					string[] binFiles = Directory.GetFiles(folder, "*.bin", SearchOption.AllDirectories);
 					string[] hexFiles = Directory.GetFiles(folder, "*.hex", SearchOption.AllDirectories);
 					string[] firmwareFiles = binFiles.Concat(hexFiles).ToArray();
-					foreach (string bool1File in firmwareFiles)
+					foreach (string firmwareFile in firmwareFiles)
 					{
-						if (ushort.TryParse(ExtractDeviceIdFromPath(bool1File), out var deviceIdFromFile))
+						if (ushort.TryParse(ExtractDeviceIdFromPath(firmwareFile), out var deviceIdFromFile))
 						{
 							if (targetBoardIds.Contains(deviceIdFromFile))
 							{
@@ -181,9 +181,9 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 								string ip = string.Empty;
 								foreach (int currentIndex in currentIndices)
 								{
-									wizardInfo.MaintenanceParams.updateFilePath = bool1File;
+									wizardInfo.MaintenanceParams.updateFilePath = firmwareFile;
 									wizardInfo.device.BoardID = deviceIdFromFile;
-									bool isFPGA = bool1File.IndexOf("fpga", StringComparison.OrdinalIgnoreCase) >= 0;
+									bool isFPGA = firmwareFile.IndexOf("fpga", StringComparison.OrdinalIgnoreCase) >= 0;
 									if (isFPGA)
 									{
 										Dictionary<int, int> boardToLaneMap = new Dictionary<int, int>
@@ -200,16 +200,16 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 											wizardInfo.UpdateSuccessful = false;
 											break;
 										}
-										CNXNAPI_CONNECTIONTYPE conType1 = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
+										CNXNAPI_CONNECTIONTYPE conType = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
 										CNXNAPI_COMMUNICATIONTYPE commType = ModuleDictionary.SupportedDevices[deviceIdFromFile].commType;
-										CommunicationWrapper wrap = new CommunicationWrapper(commType, conType1);
-										using (System.Timers.Timer Pingtimer = new System.Timers.Timer
+										CommunicationWrapper wrap = new CommunicationWrapper(commType, conType);
+										using (System.Timers.Timer timer = new System.Timers.Timer
 										{
 											Interval = 1000.0,
 											Enabled = true
 										})
 										{
-											Pingtimer.Elapsed += delegate
+											timer.Elapsed += delegate
 											{
 												ProgressBar.UpdateProgress(6, "");
 											};
@@ -227,9 +227,9 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 															break;
 														}
 													}
-													catch (Exception ex3)
+													catch (Exception ex)
 													{
-														Console.WriteLine("Ping failed: " + ex3.Message);
+														Console.WriteLine("Ping failed: " + ex.Message);
 													}
 													await Task.Delay(5000);
 													elapsedTime += 5000;
@@ -243,7 +243,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 												wrap.DestroyInstance();
 												continue;
 											}
-											byte[] fwBytes = File.ReadAllBytes(bool1File);
+											byte[] fwBytes = File.ReadAllBytes(firmwareFile);
 											CNXNAPI_DATATRANSFERSTATUS status = CNXNAPI_DATATRANSFERSTATUS.TRANSFER_STATUS_SENDFAILED;
 											if (wrap.OpenConnection(ip) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 											{
@@ -262,7 +262,6 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 									}
 									else
 									{
-										string bool1Path = bool1File;
 										Dictionary<int, int> fpgaMapping = new Dictionary<int, int>();
 										fpgaMapping.Add(2, 4);
 										fpgaMapping.Add(3, 1);
@@ -275,32 +274,32 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 											{ 3, 2 },
 											{ 4, 3 }
 										};
-										string ip2 = "";
+										string slotIP = "";
 										int positionIndex = (fpgaMapping.ContainsKey(currentIndex) ? boardIDtoIndex[currentIndex] : currentIndex);
 										if (currentIndex == 5)
 										{
-											ip2 = wizardInfo.device.EthernetSettings.IP;
+											slotIP = wizardInfo.device.EthernetSettings.IP;
 										}
 										else
 										{
-											ip2 = BoardIdManager.Instance.GetIPByIndex(positionIndex);
+											slotIP = BoardIdManager.Instance.GetIPByIndex(positionIndex);
 										}
-										CNXNAPI_CONNECTIONTYPE conType2 = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
-										CNXNAPI_COMMUNICATIONTYPE commType2 = ModuleDictionary.SupportedDevices[deviceIdFromFile].commType;
-										if (commType2 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
+										CNXNAPI_CONNECTIONTYPE conType = CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION;
+										CNXNAPI_COMMUNICATIONTYPE commType = ModuleDictionary.SupportedDevices[deviceIdFromFile].commType;
+										if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
 										{
-											commType2 = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
+											commType = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
 										}
-										CommunicationWrapper wrap2 = new CommunicationWrapper(commType2, conType2);
+										CommunicationWrapper wrap = new CommunicationWrapper(commType, conType);
 										bool isPingSuccessful = false;
 										int elapsedTime = 0;
-										using (Ping ping2 = new Ping())
+										using (Ping ping = new Ping())
 										{
 											while (elapsedTime < 120000)
 											{
 												try
 												{
-													if (ping2.Send(ip2, 1000).Status == IPStatus.Success)
+													if (ping.Send(slotIP, 1000).Status == IPStatus.Success)
 													{
 														isPingSuccessful = true;
 														break;
@@ -317,32 +316,32 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 										if (!isPingSuccessful)
 										{
 											wizardInfo.UpdateSuccessful = false;
-											lb_Status.Content = "Failed to ping device at " + ip2 + ".";
+											lb_Status.Content = "Failed to ping device at " + slotIP + ".";
 											lb_Status.Foreground = Brushes.Red;
-											wrap2.DestroyInstance();
+											wrap.DestroyInstance();
 											break;
 										}
-										if (wrap2.OpenConnection(ip2) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
+										if (wrap.OpenConnection(slotIP) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 										{
 											await Task.Delay(500);
 											byte[] bin;
-											if (commType2 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO)
+											if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO)
 											{
-												bin = ExtractHexData(bool1Path, out var fileLength);
+												bin = ExtractHexData(firmwareFile, out _);
 											}
 											else
 											{
-												bin = File.ReadAllBytes(bool1Path);
+												bin = File.ReadAllBytes(firmwareFile);
 											}
-											await SupportedUpdateFirmware(wrap2, conType2, bin, ip2, wizardInfo.MaintenanceParams, ProgressBar);
-											wrap2.CloseConnection();
+											await SupportedUpdateFirmware(wrap, conType, bin, slotIP, wizardInfo.MaintenanceParams, ProgressBar);
+											wrap.CloseConnection();
 										}
 										else
 										{
 											wizardInfo.UpdateSuccessful = false;
-											MLMsgBox.Show("Error", $"Could not connect to Slot {currentIndex} at {ip2} for Pattern 1.", MessageBoxButton.OK);
+											MLMsgBox.Show("Error", $"Could not connect to Slot {currentIndex} at {slotIP} for Pattern 1.", MessageBoxButton.OK);
 										}
-										wrap2.DestroyInstance();
+										wrap.DestroyInstance();
 									}
 									if (wizardInfo.UpdateSuccessful)
 									{
@@ -369,16 +368,16 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 					CleanupExtractedFolders();
 				}
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				MLMsgBox.Show("Error", $"An error occurred: {ex4.Message},{ex4.InnerException}", MessageBoxButton.OK);
+				MLMsgBox.Show("Error", $"An error occurred: {ex.Message},{ex.InnerException}", MessageBoxButton.OK);
 			}
 			finally
 			{
 				wizardInfo.device.BoardID = deviceBoardID;
 				Mouse.OverrideCursor = null;
 				wizardInfo.IsRunning = false;
-				btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = true)));
+				btn_browseFile.IsEnabled = bt_Download.IsEnabled = wizardInfo.EnableFinish = wizardInfo.EnableBack = true;
 			}
 			return;
 		}
@@ -389,7 +388,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 		Mouse.OverrideCursor = Cursors.Wait;
 		wizardInfo.MaintenanceParams.updateFilePath = tb_filePath.Text;
 		lb_Status.Content = "";
-		btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = false)));
+		btn_browseFile.IsEnabled = bt_Download.IsEnabled = wizardInfo.EnableFinish = wizardInfo.EnableBack = false;
 		wizardInfo.IsRunning = true;
 		try
 		{
@@ -406,10 +405,10 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 					{
 						ProgressBar.UpdateProgress(6, "");
 					};
-					byte[] fwBytes2 = File.ReadAllBytes(tb_filePath.Text);
-					CNXNAPI_DATATRANSFERSTATUS cNXNAPI_DATATRANSFERSTATUS = CNXNAPI_DATATRANSFERSTATUS.TRANSFER_STATUS_SENDFAILED;
+					byte[] fwBytes = File.ReadAllBytes(tb_filePath.Text);
+					CNXNAPI_DATATRANSFERSTATUS status = CNXNAPI_DATATRANSFERSTATUS.TRANSFER_STATUS_SENDFAILED;
 					wizardInfo.device.api.OpenConnection(wizardInfo.device.EthernetSettings.IP);
-					wizardInfo.UpdateSuccessful = wizardInfo.device.api.SendBinaryData(fwBytes2, fwBytes2.Length, 60, wizardInfo.MaintenanceParams.IP, ref cNXNAPI_DATATRANSFERSTATUS) == CNXNAPI_STATUS.CNXNAPI_SUCCESS;
+					wizardInfo.UpdateSuccessful = wizardInfo.device.api.SendBinaryData(fwBytes, fwBytes.Length, 60, wizardInfo.MaintenanceParams.IP, ref status) == CNXNAPI_STATUS.CNXNAPI_SUCCESS;
 					ProgressBar.UpdateProgress(50, "");
 					wizardInfo.device.api.CloseConnection();
 					ProgressBar.UpdateProgress(100, "");
@@ -417,31 +416,31 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 			}
 			else
 			{
-				CNXNAPI_CONNECTIONTYPE conType = ((!(wizardInfo.device is EthernetModel)) ? CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION : CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
-				CNXNAPI_COMMUNICATIONTYPE commType3 = ModuleDictionary.SupportedDevices[wizardInfo.device.BoardID].commType;
+				CNXNAPI_CONNECTIONTYPE conType = wizardInfo.device is EthernetModel ? CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION : CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION;
+				CNXNAPI_COMMUNICATIONTYPE commType = ModuleDictionary.SupportedDevices[wizardInfo.device.BoardID].commType;
 				if (conType == CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION)
 				{
-					if (commType3 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA)
+					if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA)
 					{
-						commType3 = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA;
+						commType = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA;
 					}
-					else if (commType3 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
+					else if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
 					{
-						commType3 = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
+						commType = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
 					}
-					CommunicationWrapper wrap3 = new CommunicationWrapper(commType3, conType);
-					if (wrap3.OpenConnection(wizardInfo.device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
+					CommunicationWrapper wrap = new CommunicationWrapper(commType, conType);
+					if (wrap.OpenConnection(wizardInfo.device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 					{
 						await Task.Delay(500);
-						if (wrap3.StartBootloader() == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
+						if (wrap.StartBootloader() == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 						{
 							if (wizardInfo.device.Family == "MWTP")
 							{
 								await Task.Delay(10000);
 							}
 							await Task.Delay(500);
-							byte[] fwBytes3 = File.ReadAllBytes(tb_filePath.Text);
-							await SupportedUpdateFirmware(wrap3, conType, fwBytes3, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
+							byte[] fwBytes = File.ReadAllBytes(tb_filePath.Text);
+							await SupportedUpdateFirmware(wrap, conType, fwBytes, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
 						}
 						else
 						{
@@ -454,16 +453,16 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 						Mouse.OverrideCursor = null;
 						MLMsgBox.Show("Could not connect to device", MessageBoxType.Error);
 					}
-					wrap3.DestroyInstance();
+					wrap.DestroyInstance();
 				}
 				else
 				{
-					if (commType3 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
+					if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_MICRO)
 					{
-						commType3 = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
+						commType = CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO;
 					}
-					CommunicationWrapper wrap4 = new CommunicationWrapper(commType3, conType);
-					if (wrap4.OpenConnection(wizardInfo.device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
+					CommunicationWrapper wrap = new CommunicationWrapper(commType, conType);
+					if (wrap.OpenConnection(wizardInfo.device.ConnectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 					{
 						await Task.Delay(500);
 						if (wizardInfo.device.Family == "MWTP")
@@ -472,15 +471,15 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 						}
 						await Task.Delay(500);
 						byte[] bin;
-						if (commType3 == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO)
+						if (commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_MICRO)
 						{
-							bin = ExtractHexData(tb_filePath.Text, out var _);
+							bin = ExtractHexData(tb_filePath.Text, out _);
 						}
 						else
 						{
 							bin = File.ReadAllBytes(tb_filePath.Text);
 						}
-						await SupportedUpdateFirmware(wrap4, conType, bin, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
+						await SupportedUpdateFirmware(wrap, conType, bin, wizardInfo.MaintenanceParams.IP, wizardInfo.MaintenanceParams, ProgressBar);
 					}
 					else
 					{
@@ -488,13 +487,13 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 						Mouse.OverrideCursor = null;
 						MLMsgBox.Show("Could not connect to device", MessageBoxType.Error);
 					}
-					wrap4.DestroyInstance();
+					wrap.DestroyInstance();
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			MLMsgBox.Show("Error", "An error occurred: " + ex2.Message, MessageBoxButton.OK);
+			MLMsgBox.Show("Error", "An error occurred: " + ex.Message, MessageBoxButton.OK);
 			wizardInfo.UpdateSuccessful = false;
 		}
 		Mouse.OverrideCursor = null;
@@ -510,7 +509,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 		}
 		Keyboard.ClearFocus();
 		wizardInfo.IsRunning = false;
-		btn_browseFile.IsEnabled = (bt_Download.IsEnabled = (wizardInfo.EnableFinish = (wizardInfo.EnableBack = true)));
+		btn_browseFile.IsEnabled = bt_Download.IsEnabled = wizardInfo.EnableFinish = wizardInfo.EnableBack = true;
 	}
 
 	private string ExtractDeviceIdFromPath(string filePath)
