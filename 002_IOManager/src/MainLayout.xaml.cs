@@ -299,7 +299,6 @@ namespace IOManager
             viewModel.RemoveAutoDetectedDevices(true, false, false);
 
 
-            autoDetectedModels = new List<DeviceModel>();
             await Task.Run(() =>
             {
                 // The array has room for 30 entries. nbUsbDevices is taken as the number of filled
@@ -309,7 +308,7 @@ namespace IOManager
                 CommunicationWrapper.GetAllUsbDevices(USBDevices, ref nbUsbDevices);
                 for (int i = 0; i < nbUsbDevices; i++)
                 {
-                    string connParam = $"{USBDevices[i].port},{(ushort)USBDevices[i].v_id},{(ushort)USBDevices[i].p_id}";
+                    string connParam = $"{USBDevices[i].port},{USBDevices[i].v_id},{USBDevices[i].p_id}";
                     int boardID = GetBoardIDFromDevice(connParam);
                     var ethernetInfo = GetEthernetInfoFromDevice(connParam);
 
@@ -318,9 +317,9 @@ namespace IOManager
                     // connection string above uses the decimal values.
                     usbModel.UsbConfig.VID = string.Format("{0:X4}", USBDevices[i].v_id);
                     usbModel.UsbConfig.PID = string.Format("{0:X4}", USBDevices[i].p_id);
-                    usbModel.UsbConfig.Descriptor = USBDevices[i].deviceName.ToString();
+                    usbModel.UsbConfig.Descriptor = USBDevices[i].deviceName;
                     usbModel.UsbConfig.Port = USBDevices[i].port;
-                    usbModel.Name = $"{(ushort)USBDevices[i].port}_{(ushort)USBDevices[i].v_id}_{(ushort)USBDevices[i].p_id}";
+                    usbModel.Name = $"{USBDevices[i].port}_{USBDevices[i].v_id}_{USBDevices[i].p_id}";
 
                     // Only the first port seen for a board ID is recorded, so a second board with
                     // the same ID keeps the earlier port. Unsupported boards all share the 9999
@@ -401,7 +400,7 @@ namespace IOManager
                             var FWRev = strTokens[3];
                             sMac = strTokens[4].ToUpper();
                             var SerialNumber = strTokens[5];
-                            var DHCP = strTokens[6] == "1" ? true : false;
+                            var DHCP = strTokens[6] == "1";
                             var NetMask = strTokens[7];
                             var Gateway = strTokens[8];
                             var FPGARev = string.Empty;
@@ -422,7 +421,7 @@ namespace IOManager
                             ethernetModel.EthernetSettings.EnableDHCPMode = DHCP;
                             ethernetModel.EthernetSettings.NetMask = NetMask;
                             ethernetModel.EthernetSettings.Gateway = Gateway;
-                            ethernetModel.Name = string.Format("{0}", RemoteIpEndPoint.Address);
+                            ethernetModel.Name = RemoteIpEndPoint.Address.ToString();
                             ethernetModel.PNB = ModuleDictionary.SupportedDevices.ContainsKey(ethernetModel.BoardID) ?
                             ModuleDictionary.SupportedDevices[ethernetModel.BoardID].PortNB : "";
 
@@ -474,24 +473,24 @@ namespace IOManager
             // 9999 is returned whenever the board cannot be opened or read, or when its ID is not
             // in ModuleDictionary.SupportedDevices.
             int boardID = 9999; 
-            IntPtr dumHandle = IntPtr.Zero;
+            IntPtr handle = IntPtr.Zero;
 
             try
             {
-                dumHandle = CommunicationWrapper.mlcommunication_createInstance(
+                handle = CommunicationWrapper.mlcommunication_createInstance(
                     CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA,
                     CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION);
 
-                if (dumHandle == IntPtr.Zero)
+                if (handle == IntPtr.Zero)
                     return boardID;
 
-                if ((int)CommunicationWrapper.mlcommunication_openConnection(
-                        dumHandle, connParam) != 0)
+                if (CommunicationWrapper.mlcommunication_openConnection(
+                        handle, connParam) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     return boardID;
 
                 BoardInfo boardInfo = new BoardInfo();
 
-                if ((int)CommunicationWrapper.mlcommunication_getBoardInfo(dumHandle, ref boardInfo) == 0)
+                if (CommunicationWrapper.mlcommunication_getBoardInfo(handle, ref boardInfo) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                 {
                     if (ModuleDictionary.SupportedDevices.ContainsKey(boardInfo.boardID))
                     {
@@ -508,10 +507,10 @@ namespace IOManager
             {
                 // The connection is closed and the instance destroyed on every path once created,
                 // including early returns, because they sit in finally.
-                if (dumHandle != IntPtr.Zero)
+                if (handle != IntPtr.Zero)
                 {
-                    CommunicationWrapper.mlcommunication_closeConnection(dumHandle);
-                    CommunicationWrapper.mlcommunication_destroyInstance(dumHandle);
+                    CommunicationWrapper.mlcommunication_closeConnection(handle);
+                    CommunicationWrapper.mlcommunication_destroyInstance(handle);
                 }
             }
 
@@ -522,33 +521,33 @@ namespace IOManager
         public EthernetInfo GetEthernetInfoFromDevice(string connParam)
         {
             EthernetInfo ethernetInfo = new EthernetInfo();
-            IntPtr dumHandle = IntPtr.Zero;
+            IntPtr handle = IntPtr.Zero;
 
             try
             {
-                dumHandle = CommunicationWrapper.mlcommunication_createInstance(
+                handle = CommunicationWrapper.mlcommunication_createInstance(
                     CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA,
                     CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION);
 
                 // The exceptions thrown here are swallowed below. On failure the caller receives a
                 // default-constructed EthernetInfo rather than an error.
-                if (dumHandle == IntPtr.Zero)
+                if (handle == IntPtr.Zero)
                     throw new Exception("Communication instance creation failed.");
 
-                if ((int)CommunicationWrapper.mlcommunication_openConnection(
-                        dumHandle, connParam) != 0)
+                if (CommunicationWrapper.mlcommunication_openConnection(
+                        handle, connParam) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     throw new Exception("Failed to open connection.");
 
-                if ((int)CommunicationWrapper.mlcommunication_getEthernetInfo(dumHandle, ref ethernetInfo) != 0)
+                if (CommunicationWrapper.mlcommunication_getEthernetInfo(handle, ref ethernetInfo) != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                     throw new Exception("Failed to retrieve Ethernet Info.");
             }
             catch (Exception) { }
             finally
             {
-                if (dumHandle != IntPtr.Zero)
+                if (handle != IntPtr.Zero)
                 {
-                    CommunicationWrapper.mlcommunication_closeConnection(dumHandle);
-                    CommunicationWrapper.mlcommunication_destroyInstance(dumHandle);
+                    CommunicationWrapper.mlcommunication_closeConnection(handle);
+                    CommunicationWrapper.mlcommunication_destroyInstance(handle);
                 }
             }
 
@@ -568,7 +567,7 @@ namespace IOManager
 
                 for (int i = 0; i < nbUsbDevices; i++)
                 {
-                    string connParam = $"{USBDevices[i].port},{(ushort)USBDevices[i].v_id},{(ushort)USBDevices[i].p_id}";
+                    string connParam = $"{USBDevices[i].port},{USBDevices[i].v_id},{USBDevices[i].p_id}";
                     int boardID = GetBoardIDFromDevice(connParam);
                     var ethernetInfo = GetEthernetInfoFromDevice(connParam);
 
@@ -801,7 +800,7 @@ namespace IOManager
                     // The connection string takes VID and PID in decimal, as the USB scan builds it.
                     string USB = item.UsbConfig.usbConnection;
                     model = new USBModel(USB, boardID, DETECTIONTYPE.OFFLINE, false);
-                    model.UsbConfig.Port = Convert.ToUInt16(item.UsbConfig.Port);
+                    model.UsbConfig.Port = item.UsbConfig.Port;
                     model.UsbConfig.PID = item.UsbConfig.PID;
                     model.UsbConfig.VID = item.UsbConfig.VID;
                     model.ConnectionStatus = DETECTIONTYPE.OFFLINE;
@@ -810,14 +809,13 @@ namespace IOManager
                 {
                     string INTERCONNECT = $"{item.InterconnectConfig.Instance},{item.InterconnectConfig.VID},{item.InterconnectConfig.PID}";
                     model = new InterconnectModel(INTERCONNECT, boardID, DETECTIONTYPE.OFFLINE, false);
-                    model.InterconnectConfig.Instance = Convert.ToUInt16(item.InterconnectConfig.Instance);
+                    model.InterconnectConfig.Instance = item.InterconnectConfig.Instance;
                     model.InterconnectConfig.PID = item.InterconnectConfig.PID;
                     model.InterconnectConfig.VID = item.InterconnectConfig.VID;
                 }
                 else if (item.CommunicationType == CONNECTIONTYPE.VISA_CONNECTION)
                 {
-                    string Visa = "";
-                    Visa = item.VisaConfig.ResourceName;
+                    string Visa = item.VisaConfig.ResourceName;
                     model = new VisaModel(Visa, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.ConnectionStatus = DETECTIONTYPE.OFFLINE;
                     model.VisaConfig.ResourceName = item.VisaConfig.ResourceName;
@@ -976,9 +974,9 @@ namespace IOManager
 
                 for (int i = 0; i < nbUsbDevices; i++)
                 {
-                    // Here the port is cast to ushort and VID/PID are stored in decimal. The USB
-                    // scan above stores them as 4-digit hex, for example 1027 becomes "0403".
-                    string connParam = $"{(ushort)USBDevices[i].port},{(ushort)USBDevices[i].v_id},{(ushort)USBDevices[i].p_id}";
+                    // Here VID/PID are stored in decimal. The USB scan above stores them as 4-digit
+                    // hex, for example 1027 becomes "0403".
+                    string connParam = $"{USBDevices[i].port},{USBDevices[i].v_id},{USBDevices[i].p_id}";
                     int boardID = GetBoardIDFromDevice(connParam);
 
                     USBModel usbModel = new USBModel(connParam, boardID, DETECTIONTYPE.ONLINE, false);
@@ -1159,9 +1157,8 @@ namespace IOManager
             var visibleCheckBoxes = allCheckBoxes.Where(cb => cb.Visibility == Visibility.Visible);
 
             int totalCheckboxes = visibleCheckBoxes.Count();
-            // The Visibility test repeats the Where above. Only visible boxes count toward the
-            // all, none or some state.
-            int checkedCheckboxes = visibleCheckBoxes.Count(cb => cb.Visibility == Visibility.Visible && cb.IsChecked == true);
+            // Only visible boxes count toward the all, none or some state.
+            int checkedCheckboxes = visibleCheckBoxes.Count(cb => cb.IsChecked == true);
 
             if (checkedCheckboxes == 0)
             {
