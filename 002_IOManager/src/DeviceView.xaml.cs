@@ -117,8 +117,7 @@ namespace IOManager
                     {
                         string connectionParam = $"{networkInfo.PortNumber},{networkInfo.vid},{networkInfo.Pid}";
 
-                        var cNXNAPI_CONNECTIONTYPE = CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION;
-                        CommunicationWrapper registerWrapper = new CommunicationWrapper(ModuleDictionary.SupportedDevices[boardId].commType, cNXNAPI_CONNECTIONTYPE);
+                        CommunicationWrapper registerWrapper = new CommunicationWrapper(ModuleDictionary.SupportedDevices[boardId].commType, CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION);
 
                         if (registerWrapper.OpenConnection(connectionParam) == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
                         {
@@ -219,11 +218,11 @@ namespace IOManager
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 (this.DataContext as DeviceModel).Refresh();
 
-                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             }
             catch (Exception ex)
@@ -245,7 +244,7 @@ namespace IOManager
 
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 var dm = (this.DataContext as DeviceModel);
 
@@ -264,7 +263,7 @@ namespace IOManager
                 sp_dhcpInfo.Visibility = Visibility.Collapsed;
                 btn_save_cancel.Visibility = Visibility.Visible;
 
-                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             }
             catch (Exception ex)
@@ -278,7 +277,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 ResetIP();
 
@@ -289,7 +288,7 @@ namespace IOManager
                 sp_dhcpInfo.Visibility = Visibility.Visible;
                 btn_save_cancel.Visibility = Visibility.Collapsed;
 
-                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             }
             catch (Exception ex)
@@ -312,7 +311,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 var device = (this.DataContext as DeviceModel);
                 var status = device.api.OpenConnection(device.ConnectionParam);
@@ -373,12 +372,12 @@ namespace IOManager
                             }
                             else
                             {                               
-                                string[] type = new string[] { device.IPAddress1, device.IPAddress2, device.IPAddress3, device.IPAddress4 };
+                                string[] moduleIPs = new string[] { device.IPAddress1, device.IPAddress2, device.IPAddress3, device.IPAddress4 };
                                 // Register pairs 81/83, 85/87 and 89/91 receive the module IPs,
                                 // netmask and gateway, each in two halves. The connection is
                                 // opened at the stored IP, not at the edited one, since the device
                                 // is still at its old address.
-                                WriteI2C(device.EthernetSettings.IP, type, 81, 83);
+                                WriteI2C(device.EthernetSettings.IP, moduleIPs, 81, 83);
                                 WriteI2C(device.EthernetSettings.IP, device.EthernetSettingsEdit.NetMask, 85, 87);
                                 WriteI2C(device.EthernetSettings.IP, device.EthernetSettingsEdit.Gateway, 89, 91);
                             }
@@ -423,7 +422,7 @@ namespace IOManager
                     ResetIP();
                 }
 
-                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             }
             catch (Exception ex)
@@ -448,7 +447,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 var device = (this.DataContext as DeviceModel);
 
@@ -469,7 +468,7 @@ namespace IOManager
                     }
                     device.api.CloseConnection();
 
-                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
 
             }
@@ -485,7 +484,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
 
                 var device = (this.DataContext as DeviceModel);
@@ -503,7 +502,7 @@ namespace IOManager
                     device.api.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_WRITE, registerInfo, ref data);
                     device.api.CloseConnection();
 
-                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
 
             }
@@ -518,7 +517,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 var dm = (this.DataContext as DeviceModel);
                 dm.EthernetSettingsEdit.IP = dm.EthernetSettings.IP;
@@ -530,7 +529,7 @@ namespace IOManager
                 // bindings that depend on it are refreshed.
                 dm.PNB = dm.PNB;
 
-                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             }
             catch (Exception ex)
@@ -560,7 +559,7 @@ namespace IOManager
         {
             try
             {
-                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                MLFrameWork.Logger.Info("Entered " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 var device = (this.DataContext as DeviceModel);
 
@@ -606,7 +605,7 @@ namespace IOManager
                     }
                     device.api.CloseConnection();
 
-                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace.ToString() + "::" + this.GetType().Name.ToString() + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name.ToString());
+                    MLFrameWork.Logger.Info("Exited " + this.GetType().Namespace + "::" + this.GetType().Name + "::" + System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                 }
                 else
@@ -993,21 +992,21 @@ namespace IOManager
         /// Convenience overload that sends the same dotted value to all four module slots. Modules
         /// without a known board ID are still skipped by the array overload.
         /// </summary>
-        public static void WriteI2C(string ipAddress, string type, ushort reg1, ushort reg2)
+        public static void WriteI2C(string ipAddress, string value, ushort reg1, ushort reg2)
         {
-                 string[] strings = new string[] {type,type,type,type};
-                 WriteI2C(ipAddress, strings, reg1, reg2);
+                 string[] values = new string[] {value,value,value,value};
+                 WriteI2C(ipAddress, values, reg1, reg2);
         }
 
 
         /// <summary>
         /// Writes one dotted-quad value per module index through the 0x5B/0x5C/0x5D register
         /// window, split across two target registers, reg1 for the first half and reg2 for the
-        /// second. type[i] goes to module index i, so the array order must match the module indices
+        /// second. values[i] goes to module index i, so the array order must match the module indices
         /// used by BoardIdManager. Any failed register write or a value without exactly four
         /// dot-separated parts throws, and the connection is then left open.
         /// </summary>
-        public static void WriteI2C(string ipAddress, string[] type, ushort reg1, ushort reg2)
+        public static void WriteI2C(string ipAddress, string[] values, ushort reg1, ushort reg2)
         {
             CommunicationWrapper registerWrapper = new CommunicationWrapper(CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA, CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION);
 
@@ -1023,7 +1022,7 @@ namespace IOManager
             var boardIdsWithIndices = BoardIdManager.Instance.GetBoardIds();
 
 
-            for (int i =0;i<type.Length;i++)
+            for (int i =0;i<values.Length;i++)
             {
                 if (!boardIdsWithIndices.TryGetValue(i, out ushort boardId))
                 {
@@ -1034,7 +1033,7 @@ namespace IOManager
                 // Every entry that has a board ID must be a dotted quad; a null entry throws here
                 // and an entry with other than four parts throws the ArgumentException below,
                 // stopping the modules not yet written.
-                var parts = type[i].Split('.');
+                var parts = values[i].Split('.');
                 if (parts.Length != 4)
                 {
                     throw new ArgumentException("Invalid subnet mask format.");
@@ -1044,7 +1043,6 @@ namespace IOManager
                 ushort part2 = (ushort)((ushort.Parse(parts[2]) << 8) | ushort.Parse(parts[3]));
 
                 ushort moduleIndex = (ushort)i;
-                boardId = boardIdsWithIndices[i];
                 // The transmit register depends on the module's communication type: 0x36 for
                 // CNXNAPI_LEG_FPGA and CNXNAPI_RTOS_FPGA modules, 0x38 for any other type. The
                 // board ID has to be present in ModuleDictionary.SupportedDevices, or the lookup
@@ -1253,14 +1251,14 @@ namespace IOManager
         /// read returns the value of whichever register was selected last. Any failing status
         /// throws, so callers never see a partial value.
         /// </summary>
-        private ushort ReadRegisterValue(CommunicationWrapper registerWrapper, ushort moduleIndex, ushort writeData)
+        private ushort ReadRegisterValue(CommunicationWrapper registerWrapper, ushort moduleIndex, ushort register)
         {
-            // writeData is passed by ref only because AccessRegister takes a ref; here it carries
-            // the register number being selected, not data to store.
-            var status = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_WRITE, new RegisterInfo { index = moduleIndex, address = 0x5B }, ref writeData);
+            // register is passed by ref only because AccessRegister takes a ref; it carries the
+            // register number being selected, not data to store.
+            var status = registerWrapper.AccessRegister(CNXNAPI_REGISTERACCESS.CNXNAPI_WRITE, new RegisterInfo { index = moduleIndex, address = 0x5B }, ref register);
             if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
-                throw new Exception($"Failed to write register {writeData} for module {moduleIndex}. Status: {status}");
+                throw new Exception($"Failed to write register {register} for module {moduleIndex}. Status: {status}");
             }
 
             RegisterInfo readInfo = new RegisterInfo { index = moduleIndex, address = 0x5C };
@@ -1269,7 +1267,7 @@ namespace IOManager
 
             if (status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
-                throw new Exception($"Failed to read register {writeData} for module {moduleIndex}. Status: {status}");
+                throw new Exception($"Failed to read register {register} for module {moduleIndex}. Status: {status}");
             }
 
             return readResult;
