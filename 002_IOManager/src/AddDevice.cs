@@ -22,7 +22,7 @@ namespace IOManager
     {
         DeviceViewModel viewModel;
         DeviceModel model;
-        ModulesViewModel mviewmodel = new ModulesViewModel();
+        ModulesViewModel modulesViewModel = new ModulesViewModel();
         DeviceModel _deviceModel;
 
         /// <summary>
@@ -368,13 +368,13 @@ namespace IOManager
                     Closed += (s, e) => viewModel.PropertyChanged -= onCountChanged;
                 }
                 if (!viewModel.AllowCustomDevices)
-                    mviewmodel.Families.Remove(mviewmodel.Families.FirstOrDefault(item => item.Name == "Custom"));
+                    modulesViewModel.Families.Remove(modulesViewModel.Families.FirstOrDefault(item => item.Name == "Custom"));
 
                 if (!viewModel.AllowCustomeSolutions)
-                    mviewmodel.Families.Remove(mviewmodel.Families.FirstOrDefault(item => item.Name == "Custom_Solutions"));
+                    modulesViewModel.Families.Remove(modulesViewModel.Families.FirstOrDefault(item => item.Name == "Custom_Solutions"));
 
-                this.treeDevices.DataContext = this.mviewmodel;
-                this.treeDevices.ItemsSource = this.mviewmodel.Families;
+                this.treeDevices.DataContext = this.modulesViewModel;
+                this.treeDevices.ItemsSource = this.modulesViewModel.Families;
 
                 // The buffer has a fixed capacity of 30 entries. nDevices is reset before the call
                 // and receives the count found.
@@ -386,19 +386,19 @@ namespace IOManager
                 // straight to mlDevices.
                 for(int i = 0; i < nDevices; i++)
                 {
-                    ComboBoxItemAdv comboBoxItemAdv = new ComboBoxItemAdv()
+                    ComboBoxItemAdv portItem = new ComboBoxItemAdv()
                     {
                         Content = mlDevices[i].CNX_PortName,
                     };
-                    cb_serialports.Items.Add(comboBoxItemAdv);
+                    cb_serialports.Items.Add(portItem);
                 }
                 // "Custom" is always appended last, at index nDevices, so it never maps to an
                 // mlDevices entry.
-                ComboBoxItemAdv custompec = new ComboBoxItemAdv()
+                ComboBoxItemAdv customItem = new ComboBoxItemAdv()
                 {
                     Content = "Custom",
                 };
-                cb_serialports.Items.Add(custompec);
+                cb_serialports.Items.Add(customItem);
                 // This selects the first enumerated port, or "Custom" when no port was found
                 // (nDevices is 0).
                 cb_serialports.SelectedIndex = 0;
@@ -445,7 +445,7 @@ namespace IOManager
                     var keyValue = ModuleDictionary.SupportedDevices.FirstOrDefault(x => (x.Value.Name == (this.treeDevices.SelectedItem as ModuleModel).Name));
                     int moduleKey = keyValue.Key;
 
-                    DeviceModel deviceModelEthernet = null;
+                    DeviceModel deviceModel = null;
                     switch (((this.cb_conn_type.SelectedItem as ComboBoxItemAdv).Content.ToString()))
                     {
                         case "TCP/IP":
@@ -460,16 +460,16 @@ namespace IOManager
                                 MLMsgBox.Show("Add Device", "Device IP already exists!", MessageBoxButton.OK);
                                 return;
                             }
-                            deviceModelEthernet = new EthernetModel(IP, moduleKey, DETECTIONTYPE.ONLINE, false);
-                            deviceModelEthernet.EthernetSettings.IP = IP;
-                            deviceModelEthernet.PNB = PNB;
+                            deviceModel = new EthernetModel(IP, moduleKey, DETECTIONTYPE.ONLINE, false);
+                            deviceModel.EthernetSettings.IP = IP;
+                            deviceModel.PNB = PNB;
                             // Refresh probes the connection and can block, so the wait cursor is
                             // shown while it runs. When IsInvalid is set, the dialog returns
                             // without a message here.
                             Mouse.OverrideCursor = Cursors.Wait;
-                            try { deviceModelEthernet.Refresh(); }
+                            try { deviceModel.Refresh(); }
                             finally { Mouse.OverrideCursor = null; }
-                            if (deviceModelEthernet.IsInvalid)
+                            if (deviceModel.IsInvalid)
                                 return;
                             break;
                         case "USB":
@@ -489,56 +489,56 @@ namespace IOManager
                             {
                                 // This is the connection string, port first: USBPort "2", VID
                                 // "AB", PID "CD" gives "2,AB,CD".
-                                var com = USBPort + "," + VID + "," + PID;
+                                var usbParams = USBPort + "," + VID + "," + PID;
                                 if (ModuleDictionary.SupportedDevices[moduleKey].Family == "Interconnect")
                                 {
-                                    deviceModelEthernet = new InterconnectModel(com, moduleKey, DETECTIONTYPE.OFFLINE, false);
+                                    deviceModel = new InterconnectModel(usbParams, moduleKey, DETECTIONTYPE.OFFLINE, false);
                                     // Convert.ToUInt16 turns a null port into 0. Non-numeric text
                                     // or a value above 65535 throws, and the outer catch logs it,
                                     // so the dialog stays open. For Interconnect devices, the port
                                     // field is stored as the instance number.
-                                    deviceModelEthernet.InterconnectConfig.Instance = Convert.ToUInt16(USBPort);
-                                    deviceModelEthernet.InterconnectConfig.PID = PID;
-                                    deviceModelEthernet.InterconnectConfig.VID = VID;
+                                    deviceModel.InterconnectConfig.Instance = Convert.ToUInt16(USBPort);
+                                    deviceModel.InterconnectConfig.PID = PID;
+                                    deviceModel.InterconnectConfig.VID = VID;
                                 }
                                 else
                                 {
-                                    deviceModelEthernet = new USBModel(com, moduleKey, DETECTIONTYPE.OFFLINE, false);
-                                    deviceModelEthernet.UsbConfig.Port = Convert.ToUInt16(USBPort);
-                                    deviceModelEthernet.UsbConfig.PID = PID;
-                                    deviceModelEthernet.UsbConfig.VID = VID;
+                                    deviceModel = new USBModel(usbParams, moduleKey, DETECTIONTYPE.OFFLINE, false);
+                                    deviceModel.UsbConfig.Port = Convert.ToUInt16(USBPort);
+                                    deviceModel.UsbConfig.PID = PID;
+                                    deviceModel.UsbConfig.VID = VID;
                                 }
                                 // USB devices are created offline and are not probed with Refresh,
                                 // unlike TCP/IP, serial and VISA.
-                                deviceModelEthernet.ConnectionStatus = DETECTIONTYPE.OFFLINE;
+                                deviceModel.ConnectionStatus = DETECTIONTYPE.OFFLINE;
                             }
                             break;
                         case "Serial":
                             // Same layout as the USB string: name, description and type joined by
                             // commas, e.g. "COM3,USB Serial,FTDI".
-                            string str = (this.PortName) + "," + (this.PortDescr) + "," + (this.PortType);
-                            deviceModelEthernet = new SerialModel(str, moduleKey, DETECTIONTYPE.ONLINE, false);
-                            deviceModelEthernet.SerialConfig.PortName = this.PortName;
-                            deviceModelEthernet.SerialConfig.PortDescr = this.PortDescr;
-                            deviceModelEthernet.SerialConfig.PortType = this.PortType;
-                            deviceModelEthernet.SerialConfig.BaudRate = this.BaudRate;
-                            deviceModelEthernet.SerialConfig.ByteSize = this.ByteSize;
-                            deviceModelEthernet.SerialConfig.TimeOut = this.TimeOut;
-                            deviceModelEthernet.SerialConfig.ParityBit = this.ParityBit;
-                            deviceModelEthernet.SerialConfig.StopBit = this.StopBit;
-                            deviceModelEthernet.SerialConfig.FlowControl = this.FlowControl;
-                            deviceModelEthernet.Refresh();
-                            if (deviceModelEthernet.IsInvalid)
+                            string serialParams = this.PortName + "," + this.PortDescr + "," + this.PortType;
+                            deviceModel = new SerialModel(serialParams, moduleKey, DETECTIONTYPE.ONLINE, false);
+                            deviceModel.SerialConfig.PortName = this.PortName;
+                            deviceModel.SerialConfig.PortDescr = this.PortDescr;
+                            deviceModel.SerialConfig.PortType = this.PortType;
+                            deviceModel.SerialConfig.BaudRate = this.BaudRate;
+                            deviceModel.SerialConfig.ByteSize = this.ByteSize;
+                            deviceModel.SerialConfig.TimeOut = this.TimeOut;
+                            deviceModel.SerialConfig.ParityBit = this.ParityBit;
+                            deviceModel.SerialConfig.StopBit = this.StopBit;
+                            deviceModel.SerialConfig.FlowControl = this.FlowControl;
+                            deviceModel.Refresh();
+                            if (deviceModel.IsInvalid)
                             {
                                 MLMsgBox.Show("Add Device", "Could not add the specified device. Please make sure the serial configuration is correct and the device is supported.", MessageBoxButton.OK);
                                 return;
                             }
                             break;
                         case "VISA":
-                            deviceModelEthernet = new VisaModel(ResourceName, moduleKey, DETECTIONTYPE.ONLINE, false);
-                            deviceModelEthernet.VisaConfig.ResourceName = this.ResourceName;
-                            deviceModelEthernet.Refresh();
-                            if (deviceModelEthernet.IsInvalid)
+                            deviceModel = new VisaModel(ResourceName, moduleKey, DETECTIONTYPE.ONLINE, false);
+                            deviceModel.VisaConfig.ResourceName = this.ResourceName;
+                            deviceModel.Refresh();
+                            if (deviceModel.IsInvalid)
                             {
                                 MLMsgBox.Show("Add Device", "Could not add the specified device. Please make sure the VISA resource name is correct and the device is supported.", MessageBoxButton.OK);
                                 return;
@@ -547,10 +547,10 @@ namespace IOManager
                     };
                     // The value stays null when the selected connection text matches no case. In
                     // that case nothing is added and the window stays open.
-                    if (deviceModelEthernet != null)
+                    if (deviceModel != null)
                     {
-                        deviceModelEthernet.Name = this.DeviceName;
-                        viewModel.Devices.Add(deviceModelEthernet);
+                        deviceModel.Name = this.DeviceName;
+                        viewModel.Devices.Add(deviceModel);
                         Close();
                     }
                     Logger.Info("Exited " + GetType().Namespace + "::" + GetType().Name + "::" + System.Reflection.MethodBase.GetCurrentMethod().Name);
@@ -574,10 +574,10 @@ namespace IOManager
                 var keyValue = ModuleDictionary.SupportedDevices.FirstOrDefault(x => (x.Value.Name == (this.treeDevices.SelectedItem as ModuleModel).Name));
                 int module = keyValue.Key;
 
-                ComboBoxItemAdv comboBoxItemAdv;
-                ComboBoxItemAdv comboBoxItemAdv2;
-                ComboBoxItemAdv comboBoxItemAdv3;
-                ComboBoxItemAdv comboBoxItemAdv4;
+                ComboBoxItemAdv usbItem;
+                ComboBoxItemAdv serialItem;
+                ComboBoxItemAdv tcpIpItem;
+                ComboBoxItemAdv visaItem;
 
                 Logger.Info("Entered " + GetType().Namespace + "::" + GetType().Name + "::" + System.Reflection.MethodBase.GetCurrentMethod().Name);
                 UpdateIPStackPanelVisibility();
@@ -598,7 +598,7 @@ namespace IOManager
                     var supportedDev = (e.AddedItems[0]) as ModuleModel;
                     if(supportedDev.HWConnType == ModuleDictionary.connType.USB)
                     {
-                        comboBoxItemAdv = new ComboBoxItemAdv()
+                        usbItem = new ComboBoxItemAdv()
                         {
                             Content = "USB",
                         };
@@ -615,35 +615,35 @@ namespace IOManager
                         // cb_conn_type_SelectionChanged runs with index -1 and collapses every
                         // panel. Selecting index 0 then opens the single remaining panel.
                         this.cb_conn_type.Items.Clear();
-                        this.cb_conn_type.Items.Add(comboBoxItemAdv);
+                        this.cb_conn_type.Items.Add(usbItem);
                         this.cb_conn_type.SelectedIndex = 0;
                     }
                     else if (supportedDev.HWConnType == ModuleDictionary.connType.ETHERNET)
                     {
-                        comboBoxItemAdv3 = new ComboBoxItemAdv()
+                        tcpIpItem = new ComboBoxItemAdv()
                         {
                             Content = "TCP/IP",
                         };
                         this.cb_conn_type.Items.Clear();
-                        this.cb_conn_type.Items.Add(comboBoxItemAdv3);
+                        this.cb_conn_type.Items.Add(tcpIpItem);
                         this.cb_conn_type.SelectedIndex = 0;
                     }
                     else
                     {
                         // A model that is neither USB nor Ethernet only gets both options and no
                         // selection. All panels stay collapsed until the user picks one.
-                        comboBoxItemAdv2 = new ComboBoxItemAdv()
+                        tcpIpItem = new ComboBoxItemAdv()
                         {
                             Content = "TCP/IP",
                         };
-                        comboBoxItemAdv = new ComboBoxItemAdv()
+                        usbItem = new ComboBoxItemAdv()
                         {
                             Content = "USB",
                         };
                         this.lbl_vid_pid.Content = "VID, PID, Port :";
                         this.cb_conn_type.Items.Clear();
-                        this.cb_conn_type.Items.Add(comboBoxItemAdv2);
-                        this.cb_conn_type.Items.Add(comboBoxItemAdv);
+                        this.cb_conn_type.Items.Add(tcpIpItem);
+                        this.cb_conn_type.Items.Add(usbItem);
                     }
 
                     
@@ -654,19 +654,19 @@ namespace IOManager
                     this.tb_vid.IsEnabled = true;
                     this.tb_pid.IsEnabled = true;
 
-                    comboBoxItemAdv3 = new ComboBoxItemAdv()
+                    tcpIpItem = new ComboBoxItemAdv()
                     {
                         Content = "TCP/IP",
                     };
-                    comboBoxItemAdv = new ComboBoxItemAdv()
+                    usbItem = new ComboBoxItemAdv()
                     {
                         Content = "USB",
                     };
-                    comboBoxItemAdv2 = new ComboBoxItemAdv()
+                    serialItem = new ComboBoxItemAdv()
                     {
                         Content = "Serial",
                     };
-                    comboBoxItemAdv4 = new ComboBoxItemAdv()
+                    visaItem = new ComboBoxItemAdv()
                     {
                         Content = "VISA",
                     };
@@ -675,10 +675,10 @@ namespace IOManager
 
                     this.cb_conn_type.Items.Clear();
                     
-                    this.cb_conn_type.Items.Add(comboBoxItemAdv3);
-                    this.cb_conn_type.Items.Add(comboBoxItemAdv);
-                    this.cb_conn_type.Items.Add(comboBoxItemAdv2);
-                    this.cb_conn_type.Items.Add(comboBoxItemAdv4);
+                    this.cb_conn_type.Items.Add(tcpIpItem);
+                    this.cb_conn_type.Items.Add(usbItem);
+                    this.cb_conn_type.Items.Add(serialItem);
+                    this.cb_conn_type.Items.Add(visaItem);
                 }
                 Logger.Info("Exited " + GetType().Namespace + "::" + GetType().Name + "::" + System.Reflection.MethodBase.GetCurrentMethod().Name);
             }
@@ -857,17 +857,17 @@ namespace IOManager
             ConnectionWrapper.Get_all_devices_SRL(mlDevices, ref nDevices);
             for(int i = 0; i < nDevices; i++)
             {
-                ComboBoxItemAdv comboBoxItemAdv = new ComboBoxItemAdv()
+                ComboBoxItemAdv portItem = new ComboBoxItemAdv()
                 {
                     Content = mlDevices[i].CNX_PortName,
                 };
-                cb_serialports.Items.Add(Equals(comboBoxItemAdv.Content, selected?.Content) ? selected : comboBoxItemAdv);
+                cb_serialports.Items.Add(Equals(portItem.Content, selected?.Content) ? selected : portItem);
             }
-            ComboBoxItemAdv custompec = new ComboBoxItemAdv()
+            ComboBoxItemAdv customItem = new ComboBoxItemAdv()
             {
                 Content = "Custom",
             };
-            cb_serialports.Items.Add(custompec);
+            cb_serialports.Items.Add(customItem);
             if(cb_serialports.Items.Contains(selected))
                 cb_serialports.SelectedItem = selected;
         }
