@@ -137,19 +137,18 @@ namespace IOManager
         [AddToLog]
         public int AddDetectedModel(DeviceModel detectedModel)
         {
-            DeviceModel tempModel = detectedModel;
             // Only a manually configured Ethernet entry with the same IP is replaced; every other
             // detected model is appended, so repeated detection of one device adds duplicates.
-            var exist = this.Devices.Where(x => !x.IsAutoDetected && x is EthernetModel && x.EthernetSettings.IP == tempModel.EthernetSettings.IP).FirstOrDefault();
+            var exist = this.Devices.Where(x => !x.IsAutoDetected && x is EthernetModel && x.EthernetSettings.IP == detectedModel.EthernetSettings.IP).FirstOrDefault();
             if (exist != null)
             {
                 // Assigning by index keeps the replaced device at its place in the list and raises
                 // a single Replace notification instead of Remove plus Add.
-                this.Devices[this.Devices.IndexOf(exist)] = tempModel;
+                this.Devices[this.Devices.IndexOf(exist)] = detectedModel;
             }
             else
             {
-                this.Devices.Add(tempModel);
+                this.Devices.Add(detectedModel);
             }
             // The return value carries no information; callers should not use it as an index.
             return -1;
@@ -158,20 +157,19 @@ namespace IOManager
         [AddToLog]
         public int AddDetectedModelUsb(DeviceModel detectedModel)
         {
-            DeviceModel tempModel = detectedModel;
             // VID and PID are compared as hex numbers, so "0x1AB" and "01ab" match; a value that
             // is not valid hex or exceeds 0xFFFF throws here. Port must match exactly.
             var exist = this.Devices.Where(x => !x.IsAutoDetected && x is USBModel &&
-                Convert.ToUInt16(x.UsbConfig.VID, 16) == Convert.ToUInt16(tempModel.UsbConfig.VID, 16) &&
-                Convert.ToUInt16(x.UsbConfig.PID, 16) == Convert.ToUInt16(tempModel.UsbConfig.PID, 16) &&
-                x.UsbConfig.Port==tempModel.UsbConfig.Port).FirstOrDefault();
+                Convert.ToUInt16(x.UsbConfig.VID, 16) == Convert.ToUInt16(detectedModel.UsbConfig.VID, 16) &&
+                Convert.ToUInt16(x.UsbConfig.PID, 16) == Convert.ToUInt16(detectedModel.UsbConfig.PID, 16) &&
+                x.UsbConfig.Port==detectedModel.UsbConfig.Port).FirstOrDefault();
             if (exist != null)
             {
-                this.Devices[this.Devices.IndexOf(exist)] = tempModel;
+                this.Devices[this.Devices.IndexOf(exist)] = detectedModel;
             }
             else
             {
-                this.Devices.Add(tempModel);
+                this.Devices.Add(detectedModel);
             }
             return -1;
         }

@@ -70,10 +70,10 @@ namespace IOManager
                         {
                             // The IP is replaced with the address the device reports, and later
                             // refreshes ping that value.
-                            EthernetSettings.IP = eInfo.IPAddress.ToString();
-                            EthernetSettings.NetMask = eInfo.mask.ToString();
-                            EthernetSettings.Gateway = eInfo.gateway.ToString();
-                            EthernetSettings.MacAddress = eInfo.MAC.ToString();
+                            EthernetSettings.IP = eInfo.IPAddress;
+                            EthernetSettings.NetMask = eInfo.mask;
+                            EthernetSettings.Gateway = eInfo.gateway;
+                            EthernetSettings.MacAddress = eInfo.MAC;
                         }
                         else
                         {
@@ -133,15 +133,13 @@ namespace IOManager
                     catch (Exception)
                     {
                         MLMsgBox.Show("Unexpected Fail", "Something went wrong while reading this device's info.", MessageBoxButton.OK, ML.MessageBoxImage.Warning);
-                        {
-                            EthernetSettings.NetMask = "0.0.0.0";
-                            EthernetSettings.Gateway = "0.0.0.0";
-                            EthernetSettings.MacAddress = "00:00:00:00:00";
-                            FPGARev = "0.0.0";
-                            FWRev = "0.0.0";
-                            HWRev = "0.0.0";
-                            SerialNumber = "0000000000000";
-                        }
+                        EthernetSettings.NetMask = "0.0.0.0";
+                        EthernetSettings.Gateway = "0.0.0.0";
+                        EthernetSettings.MacAddress = "00:00:00:00:00";
+                        FPGARev = "0.0.0";
+                        FWRev = "0.0.0";
+                        HWRev = "0.0.0";
+                        SerialNumber = "0000000000000";
                         IsInvalid = true;
                     }
                     // Closed on both the success path and the exception path. The early returns

@@ -36,13 +36,13 @@ namespace IOManager
         {
             // Room for at most 30 enumerated ports. Unused slots keep default field values, and
             // the loop below compares against them too.
-            CNX_SerialDevieInfo[] CNX_DevieInfo = new CNX_SerialDevieInfo[30];
+            CNX_SerialDevieInfo[] serialDevices = new CNX_SerialDevieInfo[30];
             int nbDevices = 0;
-            ConnectionWrapper.Get_all_devices_SRL(CNX_DevieInfo, ref nbDevices);
+            ConnectionWrapper.Get_all_devices_SRL(serialDevices, ref nbDevices);
             // Cleared before scanning, so a port that has disappeared reads as disconnected. Name,
             // description and type must all match.
             IsConnected = false;
-            foreach (CNX_SerialDevieInfo device in CNX_DevieInfo)
+            foreach (CNX_SerialDevieInfo device in serialDevices)
             {
                 if (this.SerialConfig.PortName == device.CNX_PortName && this.SerialConfig.PortDescr == device.CNX_PortDescr && this.SerialConfig.PortType == device.CNX_PortType)
                 {
@@ -72,7 +72,7 @@ namespace IOManager
             {
                 // OFFLINE shows the plain connector icon. Any other detection type shows the online
                 // variant.
-                if ((ConnectionStatus == DETECTIONTYPE.OFFLINE))
+                if (ConnectionStatus == DETECTIONTYPE.OFFLINE)
                     return "pack://application:,,,/Images/serial-connector.png";
                 else
                     return "pack://application:,,,/Images/serial-connector-online.png";

@@ -57,10 +57,10 @@ namespace IOManager
                 // At most 30 USB devices are considered. Connection needs VID, PID and port to all
                 // match. VID and PID text that does not parse as hex throws here and falls to the
                 // default values in the catch.
-                UsbDevieInfo[] A_UsbDevieInfo = new UsbDevieInfo[30];
+                UsbDevieInfo[] usbDevices = new UsbDevieInfo[30];
                 int nbDevices = 0;
-                CommunicationWrapper.GetAllUsbDevices(A_UsbDevieInfo, ref nbDevices);
-                IsConnected = A_UsbDevieInfo.Any(device =>
+                CommunicationWrapper.GetAllUsbDevices(usbDevices, ref nbDevices);
+                IsConnected = usbDevices.Any(device =>
                     Convert.ToUInt16(this.UsbConfig.VID, 16) == device.v_id &&
                     Convert.ToUInt16(this.UsbConfig.PID, 16) == device.p_id &&
                     this.UsbConfig.Port == device.port);
@@ -100,7 +100,7 @@ namespace IOManager
         {
             get
             {
-                if ((ConnectionStatus == DETECTIONTYPE.OFFLINE))
+                if (ConnectionStatus == DETECTIONTYPE.OFFLINE)
                     return "pack://application:,,,/Images/usb-connector.png";
                 else
                     return "pack://application:,,,/Images/usb-connector-online.png";
@@ -116,10 +116,10 @@ namespace IOManager
             CNXNAPI_STATUS res = api.GetEthernetInfo(ref eth_info);
             if (res == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
-                EthernetSettings.IP = eth_info.IPAddress.ToString();
-                EthernetSettings.NetMask = eth_info.mask.ToString();
-                EthernetSettings.Gateway = eth_info.gateway.ToString();
-                EthernetSettings.MacAddress = eth_info.MAC.ToString();
+                EthernetSettings.IP = eth_info.IPAddress;
+                EthernetSettings.NetMask = eth_info.mask;
+                EthernetSettings.Gateway = eth_info.gateway;
+                EthernetSettings.MacAddress = eth_info.MAC;
 
             }
             else
@@ -128,7 +128,7 @@ namespace IOManager
             }
             bool dhcpmode = false;
             res = api.GetDHCPMode(ref dhcpmode);
-            if (res == CNXNAPI_STATUS.CNXNAPI_SUCCESS && dhcpmode == true)
+            if (res == CNXNAPI_STATUS.CNXNAPI_SUCCESS && dhcpmode)
                 EthernetSettings.EnableDHCPMode = true;
             else
                 EthernetSettings.EnableDHCPMode = false;
