@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using MicroChipAPI_DVT;
-using IOManager;
 using Syncfusion.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
@@ -64,7 +63,7 @@ namespace IOManager
                 // does not start its application still counts as updated.
                 await RunAppAsync();
                 // Gives the device a second to leave the bootloader before success is reported.
-                await System.Threading.Tasks.Task.Delay(1000);
+                await Task.Delay(1000);
                 progDialog.UpdateProgress(20, "Firmware Updated");
                 return true;
             }
@@ -99,7 +98,7 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> ConnectAsync()
         {
-            bool status = await System.Threading.Tasks.Task.Run(() => microChipInst.ConnectBootloader());
+            bool status = await Task.Run(() => microChipInst.ConnectBootloader());
             if (!status)
             {
                 throw new FWUpdateException(updateStep);
@@ -112,13 +111,13 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> DumpMemoryAsync(string file)
         {
-            return await System.Threading.Tasks.Task.Run(() => microChipInst.DumpMemory(true, true, file));
+            return await Task.Run(() => microChipInst.DumpMemory(true, true, file));
         }
 
         [AddToLog]
         static async Task<bool> BootloadAsync()
         {
-            var status = await System.Threading.Tasks.Task.Run(() => microChipInst.Reset_MCU_Boot());
+            var status = await Task.Run(() => microChipInst.Reset_MCU_Boot());
 
             if (!status)
             {
@@ -132,7 +131,7 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> LoadHexAsync(string filePath)
         {
-            var status = await System.Threading.Tasks.Task.Run(() => microChipInst.LoadHexFile(filePath, false));
+            var status = await Task.Run(() => microChipInst.LoadHexFile(filePath, false));
 
             if (!status)
             {
@@ -145,7 +144,7 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> EraseFlashAsync()
         {
-            var status = await System.Threading.Tasks.Task.Run(() => microChipInst.SendCommand('\u0002', 3, 5000));
+            var status = await Task.Run(() => microChipInst.SendCommand((char)T_COMMANDS.ERASE_FLASH, 3, 5000));
 
             if (!status)
             {
@@ -158,7 +157,7 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> ProgramFlashAsync()
         {
-            var status = await System.Threading.Tasks.Task.Run(() => microChipInst.SendCommand('\u0003', 3, 5000));
+            var status = await Task.Run(() => microChipInst.SendCommand((char)T_COMMANDS.PROGRAM_FLASH, 3, 5000));
 
             if (!status)
             {
@@ -171,7 +170,7 @@ namespace IOManager
         [AddToLog]
         static async Task<bool> ReadCRC_Async()
         {
-            var status = await System.Threading.Tasks.Task.Run(() => microChipInst.SendCommand('\u0004', 3, 5000));
+            var status = await Task.Run(() => microChipInst.SendCommand((char)T_COMMANDS.READ_CRC, 3, 5000));
 
             if (!status)
             {
@@ -185,17 +184,16 @@ namespace IOManager
         static async Task RunAppAsync()
         {
             // Runs on a worker thread so the blocking call does not freeze the UI while awaited.
-            await System.Threading.Tasks.Task.Run(() =>
+            await Task.Run(() =>
             {
-                var status = microChipInst.SendCommand('\u0005', 1, 10);
+                microChipInst.SendCommand((char)T_COMMANDS.JMP_TO_APP, 1, 10);
             });
         }
 
         [AddToLog]
         static async Task<PINGRESULT> PingAsync()
         {
-            var result = await System.Threading.Tasks.Task.Run(() => microChipInst.Ping(mParams.IP));
-            return result;
+            return await Task.Run(() => microChipInst.Ping(mParams.IP));
         }
 
 
