@@ -127,7 +127,7 @@ namespace MicroChipAPI_DVT
         public APIWrapper()
         {
             // A zero handle makes Dispose skip the native destroy call.
-            apiInstance = (nint)0;
+            apiInstance = 0;
         }
 
         public APIWrapper(DEVICETYPE type)
@@ -161,7 +161,7 @@ namespace MicroChipAPI_DVT
         {
             int numDevices = 0;
             // Instance numbers from this buffer are what the two-argument USB constructor takes.
-            UInt16[] tmpInstances = new UInt16[32]; ;
+            UInt16[] tmpInstances = new UInt16[32];
             numDevices = apiEnumerateDevices(type, tmpInstances);
             UInt16[] Instances = new UInt16[numDevices];
 
@@ -244,12 +244,12 @@ namespace MicroChipAPI_DVT
 
         public void Dispose()
         {
-            if (apiInstance != (nint)0)
+            if (apiInstance != 0)
             {
                 apiDestroyInstance(apiInstance);
                 // Clearing the handle after destroying it makes any later Dispose, including the
                 // one from the finalizer, do nothing.
-                apiInstance = (nint)0;
+                apiInstance = 0;
             }
         }
     }

@@ -387,7 +387,7 @@ namespace IOManager
             {
                 // Only SocketException is caught. IO or disposal errors from the stream reach the
                 // caller.
-                Logger.Exception("Socket exception: " + socketException ?? null);
+                Logger.Exception("Socket exception: " + socketException);
             }
         }
 
@@ -431,7 +431,7 @@ namespace IOManager
             }
             catch (SocketException socketException)
             {
-                Logger.Exception("Socket exception: " + socketException ?? null);
+                Logger.Exception("Socket exception: " + socketException);
             }
         }
     }

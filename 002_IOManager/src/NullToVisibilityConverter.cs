@@ -12,7 +12,7 @@ namespace IOManager
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (value as string == null || string.IsNullOrEmpty(value as string)) ? Visibility.Collapsed : Visibility.Visible;
+            return string.IsNullOrEmpty(value as string) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
