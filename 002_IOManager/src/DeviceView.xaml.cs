@@ -1002,9 +1002,9 @@ namespace IOManager
         /// <summary>
         /// Writes one dotted-quad value per module index through the 0x5B/0x5C/0x5D register
         /// window, split across two target registers, reg1 for the first half and reg2 for the
-        /// second. values[i] goes to module index i, so the array order must match the module indices
-        /// used by BoardIdManager. Any failed register write or a value without exactly four
-        /// dot-separated parts throws, and the connection is then left open.
+        /// second. values[i] goes to module index i, so the array order must match the module
+        /// indices used by BoardIdManager. Any failed register write or a value without exactly
+        /// four dot-separated parts throws, and the connection is then left open.
         /// </summary>
         public static void WriteI2C(string ipAddress, string[] values, ushort reg1, ushort reg2)
         {
