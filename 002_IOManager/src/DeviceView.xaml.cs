@@ -1004,7 +1004,7 @@ namespace IOManager
         /// window, split across two target registers, reg1 for the first half and reg2 for the
         /// second. values[i] goes to module index i, so the array order must match the module
         /// indices used by BoardIdManager. Any failed register write or a value without exactly
-        /// four dot-separated parts throws, and the connection is then left open.
+        /// four dot-separated parts throws; the connection is closed and the wrapper released.
         /// </summary>
         public static void WriteI2C(string ipAddress, string[] values, ushort reg1, ushort reg2)
         {
@@ -1014,6 +1014,7 @@ namespace IOManager
 
             if(status != CNXNAPI_STATUS.CNXNAPI_SUCCESS)
             {
+                registerWrapper.DestroyInstance();
                 throw new Exception("Failed to open connection.");
             }
 
@@ -1022,71 +1023,76 @@ namespace IOManager
             var boardIdsWithIndices = BoardIdManager.Instance.GetBoardIds();
 
 
-            for (int i =0;i<values.Length;i++)
+            try
             {
-                if (!boardIdsWithIndices.TryGetValue(i, out ushort boardId))
+                for (int i =0;i<values.Length;i++)
                 {
-                    Console.WriteLine($"No Board ID found for module index {i}");
-                    continue;  // Skip this entry if the boardId is not found
+                    if (!boardIdsWithIndices.TryGetValue(i, out ushort boardId))
+                    {
+                        Console.WriteLine($"No Board ID found for module index {i}");
+                        continue;  // Skip this entry if the boardId is not found
+                    }
+
+                    // Every entry that has a board ID must be a dotted quad; a null entry throws here
+                    // and an entry with other than four parts throws the ArgumentException below,
+                    // stopping the modules not yet written.
+                    var parts = values[i].Split('.');
+                    if (parts.Length != 4)
+                    {
+                        throw new ArgumentException("Invalid subnet mask format.");
+                    }
+
+                    ushort part1 = (ushort)((ushort.Parse(parts[0]) << 8) | ushort.Parse(parts[1]));
+                    ushort part2 = (ushort)((ushort.Parse(parts[2]) << 8) | ushort.Parse(parts[3]));
+
+                    ushort moduleIndex = (ushort)i;
+                    // The transmit register depends on the module's communication type: 0x36 for
+                    // CNXNAPI_LEG_FPGA and CNXNAPI_RTOS_FPGA modules, 0x38 for any other type. The
+                    // board ID has to be present in ModuleDictionary.SupportedDevices, or the lookup
+                    // throws.
+                    ushort register = ModuleDictionary.SupportedDevices[boardId].commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA 
+                        || ModuleDictionary.SupportedDevices[boardId].commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA 
+                        ? (ushort)0x36 : (ushort)0x38;
+
+                    // Each half is written as the same fixed sequence: select 0x32 and write 0, select
+                    // 0x33 and write the target register (reg1 or reg2), select 0x35 and write 0, then
+                    // select the transmit register and put the packed word in 0x5D. Every data write
+                    // to 0x5C or 0x5D applies to whatever was last written to 0x5B, so the pairs must
+                    // stay in this order.
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x32);  // Set the address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x33);  // Set the address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, reg1);
+
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x35);  // Set the address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
+
+                    // Transmit first part
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, register);
+                    WriteRegister(registerWrapper, moduleIndex, 0x5D, part1);
+                    // Waits 100 ms after each transmit before the next selection sequence is written
+                    // to the same module.
+                    System.Threading.Thread.Sleep(100);
+
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x32);        // address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x33);        // address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, reg2);
+
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x35);  // Set the address
+                    WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
+
+                    // Transmit second part
+                    WriteRegister(registerWrapper, moduleIndex, 0x5B, register);
+                    WriteRegister(registerWrapper, moduleIndex, 0x5D, part2);
+                    System.Threading.Thread.Sleep(100);
                 }
-
-                // Every entry that has a board ID must be a dotted quad; a null entry throws here
-                // and an entry with other than four parts throws the ArgumentException below,
-                // stopping the modules not yet written.
-                var parts = values[i].Split('.');
-                if (parts.Length != 4)
-                {
-                    throw new ArgumentException("Invalid subnet mask format.");
-                }
-
-                ushort part1 = (ushort)((ushort.Parse(parts[0]) << 8) | ushort.Parse(parts[1]));
-                ushort part2 = (ushort)((ushort.Parse(parts[2]) << 8) | ushort.Parse(parts[3]));
-
-                ushort moduleIndex = (ushort)i;
-                // The transmit register depends on the module's communication type: 0x36 for
-                // CNXNAPI_LEG_FPGA and CNXNAPI_RTOS_FPGA modules, 0x38 for any other type. The
-                // board ID has to be present in ModuleDictionary.SupportedDevices, or the lookup
-                // throws.
-                ushort register = ModuleDictionary.SupportedDevices[boardId].commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_LEG_FPGA 
-                    || ModuleDictionary.SupportedDevices[boardId].commType == CNXNAPI_COMMUNICATIONTYPE.CNXNAPI_RTOS_FPGA 
-                    ? (ushort)0x36 : (ushort)0x38;
-
-                // Each half is written as the same fixed sequence: select 0x32 and write 0, select
-                // 0x33 and write the target register (reg1 or reg2), select 0x35 and write 0, then
-                // select the transmit register and put the packed word in 0x5D. Every data write
-                // to 0x5C or 0x5D applies to whatever was last written to 0x5B, so the pairs must
-                // stay in this order.
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x32);  // Set the address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x33);  // Set the address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, reg1);
-
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x35);  // Set the address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
-
-                // Transmit first part
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, register);
-                WriteRegister(registerWrapper, moduleIndex, 0x5D, part1);
-                // Waits 100 ms after each transmit before the next selection sequence is written
-                // to the same module.
-                System.Threading.Thread.Sleep(100);
-
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x32);        // address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x33);        // address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, reg2);
-
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, 0x35);  // Set the address
-                WriteRegister(registerWrapper, moduleIndex, 0x5C, 0x00);
-
-                // Transmit second part
-                WriteRegister(registerWrapper, moduleIndex, 0x5B, register);
-                WriteRegister(registerWrapper, moduleIndex, 0x5D, part2);
-                System.Threading.Thread.Sleep(100);
             }
-
-            registerWrapper.CloseConnection();
-            registerWrapper.DestroyInstance();
+            finally
+            {
+                registerWrapper.CloseConnection();
+                registerWrapper.DestroyInstance();
+            }
         }
 
         /// <summary>
