@@ -614,7 +614,7 @@ namespace IOManager
         [AddToLog]
         public void ChangeBusyState(bool state)
         {
-            if (state == true)
+            if (state)
             {
                 viewModel.Busy = state;
                 maingrid.Opacity = 0.5;
@@ -768,20 +768,20 @@ namespace IOManager
 
                 if (item.CommunicationType == CONNECTIONTYPE.ETHERNET_CONNECTION)
                 {
-                    string IP = item.EthernetSettings.IP;
-                    model = new EthernetModel(IP, boardID, DETECTIONTYPE.OFFLINE, false);
+                    string ip = item.EthernetSettings.IP;
+                    model = new EthernetModel(ip, boardID, DETECTIONTYPE.OFFLINE, false);
                     // The ping runs on the calling thread, so each Ethernet entry can delay the
                     // import by the ping time.
-                    model.ConnectionStatus = Connection.PingDeviceConnection(IP) ? DETECTIONTYPE.ONLINE : DETECTIONTYPE.OFFLINE;
-                    model.EthernetSettings.IP = IP;
+                    model.ConnectionStatus = Connection.PingDeviceConnection(ip) ? DETECTIONTYPE.ONLINE : DETECTIONTYPE.OFFLINE;
+                    model.EthernetSettings.IP = ip;
                     model.PNB = item.PNB;
                     if (item.ModuleName != "Cartridge")
                     {
-                        // IPAddress.Parse throws on a malformed IP. That aborts the whole import
-                        // after Devices has already been cleared, leaving a partial list.
-                        IPAddress devIP = IPAddress.Parse(IP);
+                        // IPAddress.Parse throws on a malformed IP. That aborts the whole import,
+                        // and the previous workspace stays.
+                        IPAddress devIP = IPAddress.Parse(ip);
                         model.EthernetSettings.Gateway = Connection.GetGatewayFromIP(devIP);
-                        model.EthernetSettings.MacAddress = Connection.GetMacFromIP(IP);
+                        model.EthernetSettings.MacAddress = Connection.GetMacFromIP(ip);
                         model.EthernetSettings.NetMask = Connection.GetMaskFromIP(devIP);
                     }
                     model.InstrumentCount = item.InstrumentCount;
@@ -798,8 +798,8 @@ namespace IOManager
                 else if (item.CommunicationType == CONNECTIONTYPE.USB_CONNECTION)
                 {
                     // The connection string takes VID and PID in decimal, as the USB scan builds it.
-                    string USB = item.UsbConfig.usbConnection;
-                    model = new USBModel(USB, boardID, DETECTIONTYPE.OFFLINE, false);
+                    string usbConnection = item.UsbConfig.usbConnection;
+                    model = new USBModel(usbConnection, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.UsbConfig.Port = item.UsbConfig.Port;
                     model.UsbConfig.PID = item.UsbConfig.PID;
                     model.UsbConfig.VID = item.UsbConfig.VID;
@@ -807,24 +807,24 @@ namespace IOManager
                 }
                 else if (item.CommunicationType == CONNECTIONTYPE.INTERCONNECT_CONNECTION)
                 {
-                    string INTERCONNECT = $"{item.InterconnectConfig.Instance},{item.InterconnectConfig.VID},{item.InterconnectConfig.PID}";
-                    model = new InterconnectModel(INTERCONNECT, boardID, DETECTIONTYPE.OFFLINE, false);
+                    string interconnectParams = $"{item.InterconnectConfig.Instance},{item.InterconnectConfig.VID},{item.InterconnectConfig.PID}";
+                    model = new InterconnectModel(interconnectParams, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.InterconnectConfig.Instance = item.InterconnectConfig.Instance;
                     model.InterconnectConfig.PID = item.InterconnectConfig.PID;
                     model.InterconnectConfig.VID = item.InterconnectConfig.VID;
                 }
                 else if (item.CommunicationType == CONNECTIONTYPE.VISA_CONNECTION)
                 {
-                    string Visa = item.VisaConfig.ResourceName;
-                    model = new VisaModel(Visa, boardID, DETECTIONTYPE.OFFLINE, false);
+                    string resourceName = item.VisaConfig.ResourceName;
+                    model = new VisaModel(resourceName, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.ConnectionStatus = DETECTIONTYPE.OFFLINE;
                     model.VisaConfig.ResourceName = item.VisaConfig.ResourceName;
 
                 }
                 else
                 {
-                    string Serial = $"{item.SerialConfig.PortName},{item.SerialConfig.PortDescr},{item.SerialConfig.PortType}";
-                    model = new SerialModel(Serial, boardID, DETECTIONTYPE.OFFLINE, false);
+                    string serialParams = $"{item.SerialConfig.PortName},{item.SerialConfig.PortDescr},{item.SerialConfig.PortType}";
+                    model = new SerialModel(serialParams, boardID, DETECTIONTYPE.OFFLINE, false);
                     model.SerialConfig.PortName = item.SerialConfig.PortName;
                     model.SerialConfig.PortDescr = item.SerialConfig.PortDescr;
                     model.SerialConfig.PortType = item.SerialConfig.PortType;
@@ -908,8 +908,8 @@ namespace IOManager
                 if (fd.ShowDialog() == true)
                 {
                     // Devices, not Temp, is saved, so the export ignores the current filter.
-                    string enumData = JsonConvert.SerializeObject(viewModel.Devices);
-                    File.WriteAllText(fd.FileName, enumData);
+                    string workspaceJson = JsonConvert.SerializeObject(viewModel.Devices);
+                    File.WriteAllText(fd.FileName, workspaceJson);
                 }
 
 
