@@ -21,7 +21,6 @@ namespace IOManager
     public partial class AddDevice : MLChromelessWindow, INotifyPropertyChanged
     {
         DeviceViewModel viewModel;
-        DeviceModel model;
         ModulesViewModel modulesViewModel = new ModulesViewModel();
         DeviceModel _deviceModel;
 
@@ -572,7 +571,7 @@ namespace IOManager
             try
             {
                 var keyValue = ModuleDictionary.SupportedDevices.FirstOrDefault(x => (x.Value.Name == (this.treeDevices.SelectedItem as ModuleModel).Name));
-                int module = keyValue.Key;
+                int moduleKey = keyValue.Key;
 
                 ComboBoxItemAdv usbItem;
                 ComboBoxItemAdv serialItem;
@@ -603,7 +602,7 @@ namespace IOManager
                             Content = "USB",
                         };
 
-                        if (ModuleDictionary.SupportedDevices[module].Family == "Interconnect")
+                        if (ModuleDictionary.SupportedDevices[moduleKey].Family == "Interconnect")
                         {
                             this.lbl_vid_pid.Content = "VID, PID, Inst:";
                         }

@@ -8,7 +8,7 @@ namespace IOManager
     /// </summary>
     public class SerialModel : DeviceModel
     {
-        public SerialModel(string ip, int boardID, DETECTIONTYPE type,bool isAutoDetected = false)
+        public SerialModel(string serialParams, int boardID, DETECTIONTYPE type,bool isAutoDetected = false)
         {
             SerialVisibility = System.Windows.Visibility.Visible;
             CommunicationType = CONNECTIONTYPE.SERIAL_CONNECTION;

@@ -6,7 +6,7 @@ namespace IOManager
 {
     public class VisaModel : DeviceModel
     {
-        public VisaModel(string ip, int boardID, DETECTIONTYPE type, bool isAutoDetected = false)
+        public VisaModel(string resourceName, int boardID, DETECTIONTYPE type, bool isAutoDetected = false)
         {
             VisaVisibility = Visibility.Visible;
 
