@@ -68,24 +68,24 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 		return true;
 	}
 
-	public async Task SupportedUpdateFirmware(CommunicationWrapper wrap, CNXNAPI_CONNECTIONTYPE conType, byte[] b, string ip, MaintenanceParams mp, ProgressBar uc)
+	public async Task SupportedUpdateFirmware(CommunicationWrapper wrap, CNXNAPI_CONNECTIONTYPE conType, byte[] firmware, string ip, MaintenanceParams maintenanceParams, ProgressBar progressBar)
 	{
-		uc.ResetProgress();
+		progressBar.ResetProgress();
 		if (conType == CNXNAPI_CONNECTIONTYPE.CNXNAPI_ETHERNET_CONNECTION)
 		{
-			uc.UpdateProgress(20, "Starting Ethernet firmware update...");
-			CNXNAPI_STATUS status = wrap.UpdateFirmware(b, ip);
+			progressBar.UpdateProgress(20, "Starting Ethernet firmware update...");
+			CNXNAPI_STATUS status = wrap.UpdateFirmware(firmware, ip);
 			if (status == CNXNAPI_STATUS.CNXNAPI_UNSUPPORTED_FUNCTION)
 			{
 				MessageBox.Show("Unsupported Function with Ethernet", "Error", MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
 				wizardInfo.UpdateSuccessful = false;
-				uc.ResetProgress();
+				progressBar.ResetProgress();
 				return;
 			}
 			if (status == CNXNAPI_STATUS.CNXNAPI_SUCCESS)
 			{
-				uc.UpdateProgress(30, "Firmware uploaded successfully");
-				uc.UpdateProgress(10, "Waiting for device to finish internal programming...");
+				progressBar.UpdateProgress(30, "Firmware uploaded successfully");
+				progressBar.UpdateProgress(10, "Waiting for device to finish internal programming...");
 				await Task.Delay(30000);
 				bool isPingSuccessful = false;
 				int elapsedTime = 0;
@@ -111,7 +111,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 						{
 							percent = 90;
 						}
-						uc.UpdateProgress(percent - uc.ProgressValue, $"Waiting response from device... {percent}%");
+						progressBar.UpdateProgress(percent - progressBar.ProgressValue, $"Waiting response from device... {percent}%");
 					}
 				}
 				if (!isPingSuccessful)
@@ -121,22 +121,22 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 				}
 				else
 				{
-					uc.UpdateProgress(100 - uc.ProgressValue, "Firmware update completed successfully");
+					progressBar.UpdateProgress(100 - progressBar.ProgressValue, "Firmware update completed successfully");
 					wizardInfo.UpdateSuccessful = true;
 				}
 			}
 			else
 			{
 				wizardInfo.UpdateSuccessful = false;
-				uc.UpdateProgress(0, "Firmware update failed");
+				progressBar.UpdateProgress(0, "Firmware update failed");
 			}
-			uc.ResetProgress();
+			progressBar.ResetProgress();
 		}
 		else if (conType == CNXNAPI_CONNECTIONTYPE.CNXNAPI_USB_CONNECTION)
 		{
-			uc.ResetProgress();
-			wizardInfo.UpdateSuccessful = await FWUpdateHelper.UpdateFirmware(mp, uc);
-			uc.ResetProgress();
+			progressBar.ResetProgress();
+			wizardInfo.UpdateSuccessful = await FWUpdateHelper.UpdateFirmware(maintenanceParams, progressBar);
+			progressBar.ResetProgress();
 		}
 	}
 
@@ -724,7 +724,7 @@ public partial class UC_WizardProcess : UserControl, IWizardPage, INotifyPropert
 				{
 					// A segment above the limit, or segment 0, clears the base, so its data is
 					// skipped rather than written over the previous segment's.
-					if (NewAdr <= 7455)
+					if (NewAdr <= 0x1D1F)
 					{
 						tadr = NewAdr << 16;
 					}
