@@ -74,8 +74,8 @@ namespace IOManager
             {
                 // Send uses the default timeout, so this blocks the calling thread until a reply
                 // comes or the wait runs out.
-                using Ping mypingClass = new Ping();
-                if (mypingClass.Send(IP).Status == IPStatus.Success)
+                using Ping ping = new Ping();
+                if (ping.Send(IP).Status == IPStatus.Success)
                 {
                     return true;
                 }
@@ -266,10 +266,10 @@ namespace IOManager
                 // GetAddressBytes is in network order and BitConverter reads it in host order,
                 // which gives the byte layout the native call expects. This needs a 4-byte IPv4
                 // address; an IPv6 address passes only its first 4 bytes.
-                var best_interface = GetBestInterface(BitConverter.ToUInt32(destinationAddress.GetAddressBytes(), 0),
+                var error = GetBestInterface(BitConverter.ToUInt32(destinationAddress.GetAddressBytes(), 0),
                                                  out UInt32 bestIfIndex);
-                if (best_interface != 0)
-                    throw new Win32Exception(best_interface);
+                if (error != 0)
+                    throw new Win32Exception(error);
                 foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
                 {
                     var ipProperties = nic.GetIPProperties();
@@ -323,10 +323,10 @@ namespace IOManager
             {
                 // The mask returned is the first IPv4 unicast mask of the adapter whose IPv4 or IPv6
                 // index is the routed interface index, as GetGatewayFromIP matches it.
-                var best_interface = GetBestInterface(BitConverter.ToUInt32(destinationAddress.GetAddressBytes(), 0),
+                var error = GetBestInterface(BitConverter.ToUInt32(destinationAddress.GetAddressBytes(), 0),
                                                   out uint bestIfIndex);
-                if (best_interface != 0)
-                    throw new Win32Exception(best_interface);
+                if (error != 0)
+                    throw new Win32Exception(error);
                 foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
                 {
                     if (nic.Supports(NetworkInterfaceComponent.IPv4) && nic.GetIPProperties().GetIPv4Properties()?.Index == bestIfIndex)
