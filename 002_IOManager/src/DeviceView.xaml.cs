@@ -3,7 +3,6 @@ using MLFrameWork;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -58,7 +57,6 @@ namespace IOManager
 
             foreach (var kvp in deviceNetworkInfo)
             {
-                int boardId = kvp.Key;
                 List<MainLayout.DeviceNetworkInfo> networkInfoList = kvp.Value;
 
                 foreach (var networkInfo in networkInfoList)
@@ -1189,8 +1187,6 @@ namespace IOManager
             string[] fpgaRevisions = new string[4];
             string[] fwRevisions = new string[4];
 
-            StringBuilder revisions = new StringBuilder();
-
             // Read all fw and fpga rev
             for (ushort moduleIndex = 0; moduleIndex <= 3; moduleIndex++)
             {
@@ -1212,7 +1208,6 @@ namespace IOManager
 
                 fwRevisions [moduleIndex] = fwRevision;
                 fpgaRevisions [moduleIndex] = fpgaRevision;
-                revisions.AppendLine($"Module {moduleIndex}: FW = {fwRevision}, FPGA = {fpgaRevision}");
             }
 
 
